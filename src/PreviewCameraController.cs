@@ -144,7 +144,7 @@ public class PreviewCameraController : MonoBehaviour, ISelectHandler, IDeselectH
         }
     }
 
-    public (Vector3 position, Quaternion rotation) CameraPositionAndRotation()
+    public (Vector3 Position, Quaternion Rotation) CameraPositionAndRotation()
     {
         var att = previewCamera.GetComponent<RokuroCamera>().Attitude();
         // Preview distance times 0.75 gives render distance; SetPreviewCameraAngle divides by the

@@ -8,10 +8,8 @@ using Newtonsoft.Json;
 using UniGLTF;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Networking;
 using VRM;
 using VRMShaders;
-using Logger = UnityEngine.Logger;
 
 namespace SELLEREN.VrmCC
 {

@@ -1,7 +1,7 @@
 namespace SELLEREN.VrmCC.Data
 {
     /// <summary>
-    /// The three arrays are parallel and must stay in the same order as Indexes. NumSettings must
+    /// The three arrays are parallel and must stay in the same order as Type. NumSettings must
     /// equal their length, since it is used as the dictionary capacity.
     /// </summary>
     public struct WorkspaceSettings
@@ -12,12 +12,12 @@ namespace SELLEREN.VrmCC.Data
         /// Each entry is a SpringBoneData key, used as the default motion for the matching type.
         /// </summary>
         public static string[] DefaultMotionName = { "down", "fieldDamage", "advance", "face", "picture" };
-        public enum Indexes
+        public enum Type
         {
             Walk,
             FieldDamage,
             SideView,
-            Face,
+            Other,
             Picture
         }
     }

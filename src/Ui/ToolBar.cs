@@ -45,7 +45,7 @@ namespace SELLEREN.VrmCC.Ui
 					menuPanel.ShowPanel(!menuPanel.IsActive);
 					break;
 				case "InfoButton":
-					infoPanel.ShowPanel(!menuPanel.IsActive);
+					infoPanel.ShowPanel(!infoPanel.IsActive);
 					break;
 			}
 		}
