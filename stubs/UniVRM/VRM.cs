@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using UniGLTF;
@@ -325,19 +324,18 @@ namespace VRM
     // take effect as they are set and Apply has nothing left to write.
     public class VRMBlendShapeProxy : MonoBehaviour
     {
-        // Per component (not a field), so an Instantiate copy starts with values of its own.
-        private static readonly ConditionalWeakTable<VRMBlendShapeProxy, Dictionary<BlendShapeKey, float>> Values =
-            new ConditionalWeakTable<VRMBlendShapeProxy, Dictionary<BlendShapeKey, float>>();
+        // Private, so not serialized: an Instantiate copy starts with values of its own.
+        private readonly Dictionary<BlendShapeKey, float> _values = new Dictionary<BlendShapeKey, float>();
 
         public void ImmediatelySetValue(BlendShapeKey key, float value)
         {
-            Values.GetOrCreateValue(this)[key] = value;
+            _values[key] = value;
         }
 
         // Stand-in's own: the clip's current weight (0 when never set).
         public float GetValue(BlendShapeKey key)
         {
-            return Values.GetOrCreateValue(this).TryGetValue(key, out var value) ? value : 0f;
+            return _values.TryGetValue(key, out var value) ? value : 0f;
         }
 
         public void Apply()
@@ -441,33 +439,23 @@ namespace VRM
             public Vector3 Prev;
         }
 
-        // Per component (not a field), so an Instantiate copy sets itself up from its own bones.
-        private static readonly ConditionalWeakTable<VRMSpringBone, List<Joint>> Joints = new ConditionalWeakTable<VRMSpringBone, List<Joint>>();
+        // Private, so not serialized: an Instantiate copy sets itself up from its own bones.
+        private List<Joint> _joints;
 
         // Puts the chains back in their rest pose and stops their motion; force takes the current
         // pose as the new rest pose.
         public void Setup(bool force = false)
         {
-            if (Joints.TryGetValue(this, out var old))
+            foreach (var j in _joints != null && !force ? _joints.Where(j => j.Bone != null) : Enumerable.Empty<Joint>())
             {
-                if (!force)
-                {
-                    foreach (var j in old.Where(j => j.Bone != null))
-                    {
-                        j.Bone.localRotation = j.Rest;
-                    }
-                }
-
-                Joints.Remove(this);
+                j.Bone.localRotation = j.Rest;
             }
 
-            var joints = new List<Joint>();
-            foreach (var bone in RootBones.Where(b => b != null))
+            _joints = new List<Joint>();
+            foreach (var bone in (RootBones ?? new List<Transform>()).Where(b => b != null))
             {
-                Collect(bone, joints);
+                Collect(bone, _joints);
             }
-
-            Joints.Add(this, joints);
         }
 
         private static void Collect(Transform bone, List<Joint> joints)
@@ -493,14 +481,13 @@ namespace VRM
 
         private void LateUpdate()
         {
-            if (!Joints.TryGetValue(this, out var joints))
+            if (_joints == null)
             {
                 Setup(true);
-                joints = Joints.GetOrCreateValue(this);
             }
 
             float dt = Time.deltaTime;
-            foreach (var j in joints.Where(j => j.Bone != null && j.Length > 0))
+            foreach (var j in _joints.Where(j => j.Bone != null && j.Length > 0))
             {
                 var parent = j.Bone.parent != null ? j.Bone.parent.rotation : Quaternion.identity;
                 var head = j.Bone.position;
