@@ -46,7 +46,9 @@ namespace SELLEREN.VrmCC
         private void Update()
         {
             if (!enable)
+            {
                 return;
+            }
 
             var dx = Input.GetAxis("Mouse X");
             var dy = Input.GetAxis("Mouse Y");
@@ -83,7 +85,9 @@ namespace SELLEREN.VrmCC
             }
 
             if (changed)
+            {
                 Place();
+            }
         }
 
         public (float pitch, float yaw, float shiftX, float shiftY, float distance) Attitude()

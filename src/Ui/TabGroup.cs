@@ -36,12 +36,16 @@ namespace SELLEREN.VrmCC.Ui
             if (!isOn)
             {
                 if (index == _selected)
+                {
                     tabs[index].SetIsOnWithoutNotify(true);
+                }
                 return;
             }
 
             if (index == _selected)
+            {
                 return;
+            }
 
             tabs[_selected].SetIsOnWithoutNotify(false);
             _selected = index;
@@ -51,7 +55,9 @@ namespace SELLEREN.VrmCC.Ui
         public void Enable(bool value)
         {
             foreach (var tab in tabs)
+            {
                 tab.interactable = value;
+            }
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Globalization;
 using UnityEngine.UI;
 
 namespace SELLEREN.VrmCC.Ui
@@ -9,21 +8,11 @@ namespace SELLEREN.VrmCC.Ui
     public class TextUnicode : Text
     {
         /// <summary>
-        /// Callers pass the icon's character itself ("\uE88E"); a code point written in hex
-        /// ("E88E") is turned into that character too.
+        /// Callers pass the icon's character itself ("\uE88E").
         /// </summary>
         public void ChangeIcon(string code)
         {
-            if (code != null && code.Length >= 4 &&
-                int.TryParse(code, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var point) &&
-                point <= 0x10FFFF && (point < 0xD800 || point > 0xDFFF))
-            {
-                text = char.ConvertFromUtf32(point);
-            }
-            else
-            {
-                text = code;
-            }
+            text = code;
         }
     }
 }

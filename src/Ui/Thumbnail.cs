@@ -70,7 +70,9 @@ namespace SELLEREN.VrmCC.Ui
         private void OnDestroy()
         {
             if (image != null)
+            {
                 ClearSprite();
+            }
         }
     }
 }

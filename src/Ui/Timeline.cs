@@ -59,7 +59,9 @@ namespace SELLEREN.VrmCC.Ui
                 foreach (var frame in _frames)
                 {
                     if (frame.Check.isOn)
+                    {
                         count++;
+                    }
                 }
                 return count;
             }
@@ -67,7 +69,6 @@ namespace SELLEREN.VrmCC.Ui
 
         public int FrameWidth
         {
-            get => _frameWidth;
             set
             {
                 _frameWidth = value;
@@ -77,7 +78,6 @@ namespace SELLEREN.VrmCC.Ui
 
         public int FrameHeight
         {
-            get => _frameHeight;
             set
             {
                 _frameHeight = value;
@@ -100,9 +100,13 @@ namespace SELLEREN.VrmCC.Ui
             playToggle.onValueChanged.AddListener(() =>
             {
                 if (playToggle.On)
+                {
                     onPlay.Invoke();
+                }
                 else
+                {
                     onPause.Invoke();
+                }
             });
         }
 
@@ -111,7 +115,9 @@ namespace SELLEREN.VrmCC.Ui
             foreach (var texture in _textures)
             {
                 if (texture != null)
+                {
                     Destroy(texture);
+                }
             }
             _textures.Clear();
         }
@@ -127,13 +133,17 @@ namespace SELLEREN.VrmCC.Ui
                 var last = _frames.Count - 1;
                 Destroy(_frames[last].gameObject);
                 if (_textures[last] != null)
+                {
                     Destroy(_textures[last]);
+                }
                 _frames.RemoveAt(last);
                 _textures.RemoveAt(last);
             }
 
             while (_frames.Count < numFrame)
+            {
                 AddFrame();
+            }
 
             _currentFrame = Mathf.Clamp(_currentFrame, 0, Mathf.Max(0, numFrame - 1));
             UpdateSelection();
@@ -156,9 +166,8 @@ namespace SELLEREN.VrmCC.Ui
         }
 
         /// <summary>
-        /// Renders the camera into its target (a temporary one of width x height if it has none)
-        /// and copies the result into the frame's texture, which the timeline keeps; a texture of
-        /// the same size is reused.
+        /// Renders the camera into its target and copies the result into the frame's texture,
+        /// which the timeline keeps; a texture of the same size is reused.
         /// </summary>
         public void RenderToTexture2D(int index, Camera renderCamera, int width, int height)
         {
@@ -166,34 +175,21 @@ namespace SELLEREN.VrmCC.Ui
             if (texture == null || texture.width != width || texture.height != height)
             {
                 if (texture != null)
+                {
                     Destroy(texture);
+                }
                 texture = new Texture2D(width, height, TextureFormat.RGBA32, false);
                 texture.filterMode = FilterMode.Point;
                 _textures[index] = texture;
             }
 
-            var target = renderCamera.targetTexture;
-            var temporary = target == null;
-            if (temporary)
-            {
-                target = new RenderTexture(width, height, 0, RenderTextureFormat.ARGB32);
-                target.Create();
-                renderCamera.targetTexture = target;
-            }
-
             var previous = RenderTexture.active;
             // Render must come before ReadPixels, which reads from RenderTexture.active.
             renderCamera.Render();
-            RenderTexture.active = target;
+            RenderTexture.active = renderCamera.targetTexture;
             texture.ReadPixels(new Rect(0, 0, width, height), 0, 0);
             texture.Apply();
             RenderTexture.active = previous;
-
-            if (temporary)
-            {
-                renderCamera.targetTexture = null;
-                Destroy(target);
-            }
 
             _frames[index].Show(texture);
         }
@@ -220,7 +216,9 @@ namespace SELLEREN.VrmCC.Ui
                 _frames[i].SetInUse(inUse);
                 _frames[i].SetStart(inUse && used == start);
                 if (inUse)
+                {
                     used++;
+                }
             }
         }
 
@@ -244,7 +242,9 @@ namespace SELLEREN.VrmCC.Ui
         {
             _enable = value;
             foreach (var frame in _frames)
+            {
                 frame.Enable(value);
+            }
             // Through the Toggle itself: IconToggle.Interactable needs its Start to have run.
             playToggle.GetComponent<Toggle>().interactable = value;
             settingsButton.interactable = value;
@@ -277,7 +277,9 @@ namespace SELLEREN.VrmCC.Ui
         private void UpdateSelection()
         {
             for (var i = 0; i < _frames.Count; i++)
+            {
                 _frames[i].SetSelected(i == _currentFrame);
+            }
         }
 
         private float Aspect
@@ -286,7 +288,9 @@ namespace SELLEREN.VrmCC.Ui
         private void UpdateAspect()
         {
             foreach (var frame in _frames)
+            {
                 frame.SetAspect(Aspect);
+            }
         }
     }
 }

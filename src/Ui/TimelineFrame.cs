@@ -29,7 +29,9 @@ namespace SELLEREN.VrmCC.Ui
             name = "Frame" + value;
             check.name = "FrameCheck" + value;
             if (number)
+            {
                 number.text = value.ToString();
+            }
         }
 
         /// <summary>
@@ -48,7 +50,9 @@ namespace SELLEREN.VrmCC.Ui
         public void Show(Texture2D texture)
         {
             if (texture == _texture && image.sprite != null)
+            {
                 return;
+            }
 
             ClearSprite();
             _texture = texture;
@@ -83,7 +87,9 @@ namespace SELLEREN.VrmCC.Ui
         private void OnDestroy()
         {
             if (image != null)
+            {
                 ClearSprite();
+            }
         }
     }
 }
