@@ -11,14 +11,13 @@ namespace SFB
     {
         public string[] OpenFilePanel(string title, string directory, ExtensionFilter[] extensions, bool multiselect)
         {
-            var answer = Ask(multiselect ? "open files" : "open file", title, directory, null, extensions);
+            var answer = Ask("open file", directory, null, extensions);
             if (answer == null)
             {
                 return new string[0];
             }
 
-            // Several files are given on one line, separated by '|'.
-            var parts = multiselect ? answer.Split('|') : new[] { answer };
+            var parts = new[] { answer };
             return parts.Select(p => p.Trim()).Where(p => p.Length > 0).Select(p => Resolve(directory, p)).ToArray();
         }
 
@@ -29,13 +28,13 @@ namespace SFB
 
         public string[] OpenFolderPanel(string title, string directory, bool multiselect)
         {
-            var answer = Ask(multiselect ? "open folders" : "open folder", title, directory, null, null);
+            var answer = Ask("open folder", directory, null, null);
             if (answer == null)
             {
                 return new string[0];
             }
 
-            var parts = multiselect ? answer.Split('|') : new[] { answer };
+            var parts = new[] { answer };
             return parts.Select(p => p.Trim()).Where(p => p.Length > 0).Select(p => Resolve(directory, p)).ToArray();
         }
 
@@ -46,7 +45,7 @@ namespace SFB
 
         public string SaveFilePanel(string title, string directory, string defaultName, ExtensionFilter[] extensions)
         {
-            var answer = Ask("save file", title, directory, defaultName, extensions);
+            var answer = Ask("save file", directory, defaultName, extensions);
             if (answer == null)
             {
                 return "";
@@ -67,20 +66,15 @@ namespace SFB
             cb(SaveFilePanel(title, directory, defaultName, extensions));
         }
 
-        // Prints e.g. `[file dialog] save file "Export" (png) in /home/x/Documents as NewActor:` and
+        // Prints e.g. `[file dialog] save file (png) in /home/x/Documents as NewActor:` and
         // returns the next input line, or null when it is empty or the input has ended.
-        private static string Ask(string kind, string title, string directory, string defaultName, ExtensionFilter[] extensions)
+        private static string Ask(string kind, string directory, string defaultName, ExtensionFilter[] extensions)
         {
             var line = "[file dialog] " + kind;
-            if (!string.IsNullOrEmpty(title))
-            {
-                line += " \"" + title + "\"";
-            }
-
             if (extensions != null && extensions.Length > 0)
             {
                 line += " (" + string.Join("; ", extensions.Select(f =>
-                    (string.IsNullOrEmpty(f.Name) ? "" : f.Name + ": ") + string.Join(",", f.Extensions ?? new string[0]))) + ")";
+                    string.Join(",", f.Extensions ?? new string[0]))) + ")";
             }
 
             line += " in " + directory;

@@ -1,25 +1,21 @@
 // Stand-in for the native file dialog (StandaloneFileBrowser): the SFB facade and ExtensionFilter.
-// The panels are answered by an SFB.IStandaloneFileBrowser, by default the console dialog.
-using System;
-
+// The panels are answered by an SFB.IStandaloneFileBrowser, the console dialog.
 namespace SFB
 {
     public struct ExtensionFilter
     {
-        public string Name;
         public string[] Extensions;
 
-        public ExtensionFilter(string filterName, params string[] filterExtensions)
+        public ExtensionFilter(params string[] filterExtensions)
         {
-            Name = filterName;
             Extensions = filterExtensions;
         }
     }
 
     public static class StandaloneFileBrowser
     {
-        // Stand-in's own: the dialog that answers the panels; a host or test may replace it.
-        public static IStandaloneFileBrowser Browser { get; set; } = new ConsoleFileBrowser();
+        // Stand-in's own: the dialog that answers the panels.
+        public static IStandaloneFileBrowser Browser { get; } = new ConsoleFileBrowser();
 
         public static string[] OpenFilePanel(string title, string directory, string extension, bool multiselect)
         {
@@ -31,24 +27,9 @@ namespace SFB
             return Browser.OpenFilePanel(title, directory, extensions, multiselect);
         }
 
-        public static void OpenFilePanelAsync(string title, string directory, string extension, bool multiselect, Action<string[]> cb)
-        {
-            Browser.OpenFilePanelAsync(title, directory, Filters(extension), multiselect, cb);
-        }
-
-        public static void OpenFilePanelAsync(string title, string directory, ExtensionFilter[] extensions, bool multiselect, Action<string[]> cb)
-        {
-            Browser.OpenFilePanelAsync(title, directory, extensions, multiselect, cb);
-        }
-
         public static string[] OpenFolderPanel(string title, string directory, bool multiselect)
         {
             return Browser.OpenFolderPanel(title, directory, multiselect);
-        }
-
-        public static void OpenFolderPanelAsync(string title, string directory, bool multiselect, Action<string[]> cb)
-        {
-            Browser.OpenFolderPanelAsync(title, directory, multiselect, cb);
         }
 
         public static string SaveFilePanel(string title, string directory, string defaultName, string extension)
@@ -61,20 +42,10 @@ namespace SFB
             return Browser.SaveFilePanel(title, directory, defaultName, extensions);
         }
 
-        public static void SaveFilePanelAsync(string title, string directory, string defaultName, string extension, Action<string> cb)
-        {
-            Browser.SaveFilePanelAsync(title, directory, defaultName, Filters(extension), cb);
-        }
-
-        public static void SaveFilePanelAsync(string title, string directory, string defaultName, ExtensionFilter[] extensions, Action<string> cb)
-        {
-            Browser.SaveFilePanelAsync(title, directory, defaultName, extensions, cb);
-        }
-
-        // A single extension becomes one unnamed filter; none (null or "") means any file.
+        // A single extension becomes one filter.
         private static ExtensionFilter[] Filters(string extension)
         {
-            return string.IsNullOrEmpty(extension) ? null : new[] { new ExtensionFilter("", extension) };
+            return new[] { new ExtensionFilter(extension) };
         }
     }
 }

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -21,12 +20,12 @@ namespace UniGLTF
         public byte[][] Buffers { get; private set; }
         private readonly Func<string, byte[]> _resolve;
 
-        // Stand-in's own: resolve reads a relative uri (external buffers and images of a .gltf).
-        public GltfData(string path, JObject json, byte[] bin, Func<string, byte[]> resolve = null)
+        // Stand-in's own.
+        public GltfData(string path, JObject json, byte[] bin)
         {
             TargetPath = path;
             Json = json;
-            _resolve = resolve ?? (uri => File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(path)), Uri.UnescapeDataString(uri))));
+            _resolve = uri => File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(path)), Uri.UnescapeDataString(uri)));
             var buffers = json["buffers"] as JArray ?? new JArray();
             Buffers = buffers.Select(b => (string)b["uri"] == null ? bin : ReadUri((string)b["uri"])).ToArray();
         }
@@ -97,48 +96,11 @@ namespace UniGLTF
             return uri.StartsWith("data:") ? Convert.FromBase64String(uri.Substring(uri.IndexOf(',') + 1)) : _resolve(uri);
         }
 
-        // Stand-in's own: reads a .glb/.vrm, a .gltf with its files, or a .zip holding either.
+        // Stand-in's own: reads a .glb/.vrm.
         public static GltfData ReadFile(string path)
         {
             var bytes = File.ReadAllBytes(path);
-            var ext = Path.GetExtension(path).ToLower();
-            if (ext == ".gltf")
-            {
-                return new GltfData(path, JObject.Parse(Encoding.UTF8.GetString(bytes)), null);
-            }
-
-            if (ext != ".zip")
-            {
-                return new GlbLowLevelParser(path, bytes).Parse();
-            }
-
-            using (var zip = new ZipArchive(new MemoryStream(bytes)))
-            {
-                Func<ZipArchiveEntry, byte[]> read = e =>
-                {
-                    using (var s = e.Open())
-                    using (var m = new MemoryStream())
-                    {
-                        s.CopyTo(m);
-                        return m.ToArray();
-                    }
-                };
-                var entry = zip.Entries.FirstOrDefault(e => e.FullName.EndsWith(".gltf", StringComparison.OrdinalIgnoreCase))
-                    ?? zip.Entries.FirstOrDefault(e => e.FullName.EndsWith(".glb", StringComparison.OrdinalIgnoreCase))
-                    ?? throw new FormatException("no .gltf or .glb in " + path);
-                if (entry.FullName.EndsWith(".glb", StringComparison.OrdinalIgnoreCase))
-                {
-                    return new GlbLowLevelParser(path, read(entry)).Parse();
-                }
-
-                var dir = Path.GetDirectoryName(entry.FullName).Replace('\\', '/');
-                Func<string, byte[]> resolve = uri =>
-                {
-                    var name = (dir.Length > 0 ? dir + "/" : "") + Uri.UnescapeDataString(uri);
-                    return read(zip.GetEntry(name) ?? throw new FileNotFoundException(name + " not in " + path));
-                };
-                return new GltfData(path, JObject.Parse(Encoding.UTF8.GetString(read(entry))), null, resolve);
-            }
+            return new GlbLowLevelParser(path, bytes).Parse();
         }
     }
 
@@ -271,7 +233,7 @@ namespace UniGLTF
 
     public static class GltfUtility
     {
-        // Reads a .glb, .gltf or .zip and builds the model; completes on a later frame.
+        // Reads a .glb and builds the model; completes on a later frame.
         public static async Task<RuntimeGltfInstance> LoadAsync(string path, IAwaitCaller awaitCaller = null, IMaterialDescriptorGenerator materialGenerator = null)
         {
             await Task.Yield();

@@ -40,13 +40,11 @@ namespace VRM
 
     public enum BlendShapePreset
     {
-        Unknown, Neutral, A, I, U, E, O, Blink, Joy, Angry, Sorrow, Fun, LookUp, LookDown, LookLeft, LookRight, Blink_L, Blink_R,
+        Blink, Joy, Angry, Sorrow, Fun,
     }
 
     public enum UpdateType
     {
-        None,
-        Update,
         LateUpdate,
     }
 
@@ -232,9 +230,9 @@ namespace VRM
             }
         }
 
-        private static Vector3 Vec(JToken v, bool flip = true)
+        private static Vector3 Vec(JToken v)
         {
-            return v == null ? new Vector3(0, 0, 0) : new Vector3((flip ? -1 : 1) * ((float?)v["x"] ?? 0), (float?)v["y"] ?? 0, (float?)v["z"] ?? 0);
+            return v == null ? new Vector3(0, 0, 0) : new Vector3(-1 * ((float?)v["x"] ?? 0), (float?)v["y"] ?? 0, (float?)v["z"] ?? 0);
         }
 
         private static Transform Node(Transform[] nodes, JToken index)
@@ -282,12 +280,10 @@ namespace VRM
             foreach (var g in secondary?["boneGroups"] ?? new JArray())
             {
                 var spring = holder.AddComponent<VRMSpringBone>();
-                spring.Comment = (string)g["comment"] ?? "";
                 spring.StiffnessForce = (float?)g["stiffiness"] ?? 1f;
                 spring.GravityPower = (float?)g["gravityPower"] ?? 0f;
                 spring.GravityDir = g["gravityDir"] != null ? Vec(g["gravityDir"]) : new Vector3(0, -1, 0);
                 spring.DragForce = (float?)g["dragForce"] ?? 0.4f;
-                spring.Center = Node(nodes, g["center"]);
                 spring.HitRadius = (float?)g["hitRadius"] ?? 0.02f;
                 spring.RootBones = (g["bones"] ?? new JArray()).Select(b => Node(nodes, b)).Where(t => t != null).ToList();
                 spring.ColliderGroups = (g["colliderGroups"] ?? new JArray()).Select(i => (int)i)
@@ -300,24 +296,22 @@ namespace VRM
     [Serializable]
     public struct BlendShapeKey : IEquatable<BlendShapeKey>
     {
-        // Stand-in's own: the clip's name and preset; preset keys compare by preset, others by name.
-        public readonly string Name;
+        // Stand-in's own: the clip's preset; keys compare by preset.
         public readonly BlendShapePreset Preset;
 
-        public BlendShapeKey(string name, BlendShapePreset preset)
+        public BlendShapeKey(BlendShapePreset preset)
         {
-            Name = name;
             Preset = preset;
         }
 
         public static BlendShapeKey CreateFromPreset(BlendShapePreset preset)
         {
-            return new BlendShapeKey(preset.ToString(), preset);
+            return new BlendShapeKey(preset);
         }
 
-        public bool Equals(BlendShapeKey other) => Preset == other.Preset && (Preset != BlendShapePreset.Unknown || Name == other.Name);
+        public bool Equals(BlendShapeKey other) => Preset == other.Preset;
         public override bool Equals(object obj) => obj is BlendShapeKey k && Equals(k);
-        public override int GetHashCode() => Preset != BlendShapePreset.Unknown ? (int)Preset : (Name ?? "").GetHashCode();
+        public override int GetHashCode() => (int)Preset;
     }
 
     // Keeps a weight per blend shape clip. The stand-in's meshes hold no morph targets, so values
@@ -343,63 +337,14 @@ namespace VRM
         }
     }
 
-    // Works out where Target lies seen from the humanoid head (Yaw, Pitch), in Update or LateUpdate.
     public class VRMLookAtHead : MonoBehaviour
     {
         public Transform Target;
-        public UpdateType UpdateType = UpdateType.Update;
-
-        // Stand-in's own: the target's direction in the head's space, in degrees (right and up positive).
-        public float Yaw;
-        public float Pitch;
-
-        private void Update()
-        {
-            if (UpdateType == UpdateType.Update)
-            {
-                LookAtTarget();
-            }
-        }
-
-        private void LateUpdate()
-        {
-            if (UpdateType == UpdateType.LateUpdate)
-            {
-                LookAtTarget();
-            }
-        }
-
-        private void LookAtTarget()
-        {
-            var animator = GetComponent<Animator>();
-            var head = animator != null ? animator.GetBoneTransform(HumanBodyBones.Head) : null;
-            if (Target == null || head == null)
-            {
-                return;
-            }
-
-            var d = Quaternion.Inverse(head.rotation) * (Target.position - head.position);
-            Yaw = (float)(Math.Atan2(d.x, d.z) * 180 / Math.PI);
-            Pitch = (float)(Math.Atan2(d.y, Math.Sqrt(d.x * d.x + d.z * d.z)) * 180 / Math.PI);
-        }
+        public UpdateType UpdateType;
     }
 
-    // Closes the eyes (the Blink clip) for CloseSeconds every Interval seconds of game time.
     public class Blinker : MonoBehaviour
     {
-        // Stand-in's own settings.
-        public float Interval = 5f;
-        public float CloseSeconds = 0.15f;
-
-        private void Update()
-        {
-            var proxy = GetComponent<VRMBlendShapeProxy>();
-            if (proxy != null)
-            {
-                bool closed = Time.time % Interval >= Interval - CloseSeconds;
-                proxy.ImmediatelySetValue(BlendShapeKey.CreateFromPreset(BlendShapePreset.Blink), closed ? 1f : 0f);
-            }
-        }
     }
 
     public class VRMSpringBoneColliderGroup : MonoBehaviour
@@ -411,7 +356,7 @@ namespace VRM
             public float Radius;
         }
 
-        public SphereCollider[] Colliders = new SphereCollider[] { new SphereCollider { Radius = 0.1f } };
+        public SphereCollider[] Colliders;
     }
 
     // Swings the bone chains under RootBones each LateUpdate (Verlet: inertia less drag, a pull
@@ -419,14 +364,12 @@ namespace VRM
     public class VRMSpringBone : MonoBehaviour
     {
         // Stand-in's own: the VRM bone group's settings.
-        public string Comment;
-        public float StiffnessForce = 1f;
+        public float StiffnessForce;
         public float GravityPower;
-        public Vector3 GravityDir = new Vector3(0, -1, 0);
-        public float DragForce = 0.4f;
-        public Transform Center;
-        public float HitRadius = 0.02f;
-        public List<Transform> RootBones = new List<Transform>();
+        public Vector3 GravityDir;
+        public float DragForce;
+        public float HitRadius;
+        public List<Transform> RootBones;
         public VRMSpringBoneColliderGroup[] ColliderGroups;
 
         private class Joint
