@@ -99,8 +99,6 @@ namespace UnityEngine
             if (!s_QuitCancelled) HasQuit = true;
         }
 
-        public static void Quit(int exitCode) => Quit();
-
         public static void CancelQuit()
         {
             if (s_Quitting) s_QuitCancelled = true;
@@ -148,8 +146,6 @@ namespace UnityEngine
             return built;
         }
 
-        public static T Load<T>(string path) where T : Object => Load(path) as T;
-
         public static AsyncOperation UnloadUnusedAssets() => SceneManagement.SceneManager.CompleteAtEndOfFrame();
 
         internal static void ResetState() => s_Built.Clear();
@@ -195,39 +191,17 @@ namespace UnityEngine
         public static int width { get; private set; } = 1920;
 
         public static int height { get; private set; } = 1080;
-
-        public static bool fullScreen { get; set; }
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            Screen.width = width;
-            Screen.height = height;
-            fullScreen = fullscreen;
-        }
-
-        internal static void ResetState() => SetResolution(1920, 1080, false);
     }
 
     public struct LayerMask
     {
         private static readonly string[] s_Names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
         private static readonly string[] s_Layers = new string[32];
-        private int m_Mask;
 
         static LayerMask()
         {
             Array.Copy(s_Names, s_Layers, s_Names.Length);
         }
-
-        public int value
-        {
-            get => m_Mask;
-            set => m_Mask = value;
-        }
-
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
-
-        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
 
         // Stand-in's own: a layer name of the project settings.
         public static void RegisterLayer(int index, string name)
@@ -237,34 +211,13 @@ namespace UnityEngine
         }
 
         public static int NameToLayer(string layerName) => layerName == null ? -1 : Array.IndexOf(s_Layers, layerName);
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_Layers[layer] ?? "" : "";
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (var n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer >= 0) mask |= 1 << layer;
-            }
-            return mask;
-        }
     }
 
     public static class Debug
     {
-        public static void Log(object message) => Console.Error.WriteLine(message);
-
-        public static void Log(object message, Object context) => Log(message);
-
         public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
 
-        public static void LogWarning(object message, Object context) => LogWarning(message);
-
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
-
-        public static void LogError(object message, Object context) => LogError(message);
 
         public static void LogException(Exception exception) => Engine.LogException(exception);
     }

@@ -40,17 +40,5 @@ namespace UnityEngine
             }
             return Engine.StartCoroutine(this, routine);
         }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine.m_Owner == this) Engine.StopCoroutines(this, routine, null);
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            if (routine != null) Engine.StopCoroutines(this, null, routine);
-        }
-
-        public void StopAllCoroutines() => Engine.StopCoroutines(this, null, null);
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Component, Transform (hierarchy, local and world position/rotation/scale)
-// and RectTransform (sizeDelta, anchors, offsets and the rect they give).
+// and RectTransform (sizeDelta, offsets and the rect they give).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -24,21 +24,13 @@ namespace UnityEngine
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
 
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
 
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>(false);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
 
-        public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>(false);
-
-        public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
-
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>(false);
-
-        public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
     }
 
     public class Transform : Component, IEnumerable
@@ -106,8 +98,6 @@ namespace UnityEngine
             set => SetParent(value, true);
         }
 
-        public Transform root => m_Parent == null ? this : m_Parent.root;
-
         public int childCount => m_Children.Count;
 
         public Transform GetChild(int index)
@@ -173,19 +163,9 @@ namespace UnityEngine
 
     public sealed class RectTransform : Transform
     {
-        internal Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
-        internal Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
         internal Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
         internal Vector2 m_AnchoredPosition = new Vector2(0, 0);
         internal Vector2 m_SizeDelta = new Vector2(100, 100);
-
-        public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
-
-        public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
-
-        public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
-
-        public Vector2 anchoredPosition { get => m_AnchoredPosition; set => m_AnchoredPosition = value; }
 
         public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
 
@@ -193,15 +173,8 @@ namespace UnityEngine
         {
             get
             {
-                float pw = 0, ph = 0;
-                if (m_Parent is RectTransform pr)
-                {
-                    var r = pr.rect;
-                    pw = r.width;
-                    ph = r.height;
-                }
-                float w = m_SizeDelta.x + (m_AnchorMax.x - m_AnchorMin.x) * pw;
-                float h = m_SizeDelta.y + (m_AnchorMax.y - m_AnchorMin.y) * ph;
+                float w = m_SizeDelta.x;
+                float h = m_SizeDelta.y;
                 return new Rect(-m_Pivot.x * w, -m_Pivot.y * h, w, h);
             }
         }

@@ -118,7 +118,6 @@ namespace UnityEngine
             Resources.ResetState();
             Application.ResetState();
             Input.ResetState();
-            Screen.ResetState();
             Exceptions.Clear();
         }
 
@@ -261,7 +260,7 @@ namespace UnityEngine
                     if (!active)
                     {
                         UpdateEnabledState(b);
-                        if (b is MonoBehaviour mb) StopCoroutines(mb, null, null);
+                        if (b is MonoBehaviour mb) StopCoroutines(mb);
                     }
                     else if (g.activeInHierarchy)
                     {
@@ -363,7 +362,7 @@ namespace UnityEngine
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             EnsureContext();
-            var c = new Coroutine { m_Owner = owner, m_Routine = routine };
+            var c = new Coroutine { m_Owner = owner };
             c.m_Stack.Push(routine);
             s_Coroutines.Add(c);
             Resume(c);
@@ -459,17 +458,14 @@ namespace UnityEngine
         }
 
         // Stopped routines count as finished for whoever waits on them, so no waiter hangs.
-        internal static void StopCoroutines(MonoBehaviour owner, Coroutine which, IEnumerator routine)
+        internal static void StopCoroutines(MonoBehaviour owner)
         {
             var stopped = new List<Coroutine>();
             foreach (var c in s_Coroutines)
             {
                 if (c.m_Done || !ReferenceEquals(c.m_Owner, owner)) continue;
-                if ((which == null && routine == null) || ReferenceEquals(c, which) || ReferenceEquals(c.m_Routine, routine))
-                {
-                    c.m_Done = true;
-                    stopped.Add(c);
-                }
+                c.m_Done = true;
+                stopped.Add(c);
             }
             foreach (var c in stopped)
             {
@@ -529,7 +525,7 @@ namespace UnityEngine
                 b.m_EnabledState = false;
                 Send(b, "OnDisable");
             }
-            if (b is MonoBehaviour mb) StopCoroutines(mb, null, null);
+            if (b is MonoBehaviour mb) StopCoroutines(mb);
         }
 
         private static void DestroyComponent(Component c)
@@ -626,7 +622,5 @@ namespace UnityEngine
         public static float time => (float)Engine.s_Time;
 
         public static float deltaTime => Engine.s_DeltaTime;
-
-        public static int frameCount => Engine.s_Frame;
     }
 }

@@ -34,11 +34,6 @@ namespace UnityEngine.EventSystems
         void OnPointerClick(PointerEventData eventData);
     }
 
-    public interface IDragHandler : IEventSystemHandler
-    {
-        void OnDrag(PointerEventData eventData);
-    }
-
     public interface ISelectHandler : IEventSystemHandler
     {
         void OnSelect(BaseEventData eventData);
@@ -69,28 +64,16 @@ namespace UnityEngine.EventSystems
         {
         }
 
-        protected virtual void OnDestroy()
-        {
-        }
-
         public virtual bool IsActive()
         {
             return isActiveAndEnabled;
-        }
-
-        public bool IsDestroyed()
-        {
-            return this == null;
         }
     }
 
     public class BaseEventData
     {
-        protected readonly EventSystem m_EventSystem;
-
         public BaseEventData(EventSystem eventSystem)
         {
-            m_EventSystem = eventSystem;
         }
     }
 
@@ -108,8 +91,6 @@ namespace UnityEngine.EventSystems
         }
 
         public InputButton button { get; set; } = InputButton.Left;
-        public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
     }
 
     public class EventSystem : UIBehaviour
@@ -143,8 +124,6 @@ namespace UnityEngine.EventSystems
         }
 
         public GameObject currentSelectedGameObject => m_CurrentSelected;
-
-        public bool alreadySelecting => m_SelectionGuard;
 
         protected override void OnEnable()
         {
@@ -216,8 +195,6 @@ namespace UnityEngine.EventSystems
             (h, e) => h.OnPointerUp(ValidateEventData<PointerEventData>(e));
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } =
             (h, e) => h.OnPointerClick(ValidateEventData<PointerEventData>(e));
-        public static EventFunction<IDragHandler> dragHandler { get; } =
-            (h, e) => h.OnDrag(ValidateEventData<PointerEventData>(e));
         public static EventFunction<ISelectHandler> selectHandler { get; } = (h, e) => h.OnSelect(e);
         public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, e) => h.OnDeselect(e);
 

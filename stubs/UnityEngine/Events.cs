@@ -9,7 +9,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     // What a scene file holds for a listener wired in the inspector: target object and method name.
     [Serializable]
@@ -37,16 +36,6 @@ namespace UnityEngine.Events
                 m_PersistentCalls = new List<PersistentCall>();
             }
             m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName });
-        }
-
-        public int GetPersistentEventCount()
-        {
-            return m_PersistentCalls == null ? 0 : m_PersistentCalls.Count;
-        }
-
-        public void RemoveAllListeners()
-        {
-            m_RuntimeCalls?.Clear();
         }
 
         protected void AddCall(Delegate call)
@@ -148,7 +137,6 @@ namespace UnityEngine.Events
         protected override Type[] ArgumentTypes => s_Types;
 
         public void AddListener(UnityAction<T0> call) => AddCall(call);
-        public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
         public void Invoke(T0 arg0) => InvokeCalls(new object[] { arg0 }, d => ((UnityAction<T0>)d)(arg0));
     }
 
@@ -159,7 +147,6 @@ namespace UnityEngine.Events
         protected override Type[] ArgumentTypes => s_Types;
 
         public void AddListener(UnityAction<T0, T1> call) => AddCall(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => RemoveCall(call);
         public void Invoke(T0 arg0, T1 arg1)
             => InvokeCalls(new object[] { arg0, arg1 }, d => ((UnityAction<T0, T1>)d)(arg0, arg1));
     }

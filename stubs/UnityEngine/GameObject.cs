@@ -16,10 +16,6 @@ namespace UnityEngine
         internal bool m_ActiveSelf = true;
         internal int m_Layer;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             Engine.EnsureContext();
@@ -27,11 +23,6 @@ namespace UnityEngine
             Engine.RegisterGameObject(this);
             m_Transform = new RectTransform();
             Engine.AttachComponent(this, m_Transform, false);
-        }
-
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (var t in components) AddComponent(t);
         }
 
         public Transform transform => m_Transform;
@@ -94,8 +85,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var list = new List<T>();
@@ -111,16 +100,6 @@ namespace UnityEngine
             foreach (var child in go.m_Transform.m_Children)
                 Collect(child.gameObject, includeInactive, list);
         }
-
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            var all = GetComponentsInChildren<T>(includeInactive);
-            return all.Length > 0 ? all[0] : default;
-        }
-
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
 
         public T GetComponentInParent<T>(bool includeInactive)
         {

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 
@@ -22,8 +21,6 @@ namespace UnityEngine
             FloatParseHandling = FloatParseHandling.Double,
             CheckAdditionalContent = true,
         };
-
-        public static string ToJson(object obj) => ToJson(obj, false);
 
         public static string ToJson(object obj, bool prettyPrint)
         {
@@ -61,45 +58,13 @@ namespace UnityEngine
             }
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
-            if (string.IsNullOrEmpty(json)) return;
-            try
-            {
-                using (var reader = new JsonTextReader(new StringReader(json)))
-                {
-                    JsonSerializer.Create(Settings).Populate(reader, objectToOverwrite);
-                }
-            }
-            catch (JsonException e)
-            {
-                throw new ArgumentException("JSON parse error: " + e.Message, e);
-            }
-        }
-
-        // Parameterless constructor (any visibility) when there is one, otherwise an uninitialised object.
-        internal static object Create(Type t)
-        {
-            if (t.IsValueType) return Activator.CreateInstance(t);
-            if (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
-                return Activator.CreateInstance(t, true);
-            return RuntimeHelpers.GetUninitializedObject(t);
-        }
-
-        private static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
-
-        private static bool IsCustomSerializable(Type t) =>
-            !t.IsAbstract && !t.IsInterface && !t.IsPrimitive && !t.IsEnum && t.IsDefined(typeof(SerializableAttribute), false)
-            && t.Assembly != typeof(object).Assembly && !typeof(Delegate).IsAssignableFrom(t) && !typeof(Object).IsAssignableFrom(t);
-
         internal static bool IsSupported(Type t)
         {
             if (t == typeof(string) || t.IsEnum) return true;
             if (t.IsPrimitive) return t != typeof(IntPtr) && t != typeof(UIntPtr);
-            var element = t.IsArray && t.GetArrayRank() == 1 ? t.GetElementType() : IsList(t) ? t.GetGenericArguments()[0] : null;
-            if (element != null) return !element.IsArray && !IsList(element) && IsSupported(element);
-            return IsCustomSerializable(t) && !typeof(System.Collections.IEnumerable).IsAssignableFrom(t);
+            var element = t.IsArray && t.GetArrayRank() == 1 ? t.GetElementType() : Object.IsList(t) ? t.GetGenericArguments()[0] : null;
+            if (element != null) return !element.IsArray && !Object.IsList(element) && IsSupported(element);
+            return Object.IsCustomSerializable(t) && !typeof(System.Collections.IEnumerable).IsAssignableFrom(t);
         }
 
         // Unity writes no nulls: a null string is "", a null array or list is empty, a null class is a default one.
@@ -107,8 +72,8 @@ namespace UnityEngine
         {
             if (t == typeof(string)) return "";
             if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
-            if (IsList(t)) return Activator.CreateInstance(t);
-            if (!t.IsValueType && IsCustomSerializable(t) && !Recursive(t, t, new HashSet<Type>())) return Create(t);
+            if (Object.IsList(t)) return Activator.CreateInstance(t);
+            if (!t.IsValueType && Object.IsCustomSerializable(t) && !Recursive(t, t, new HashSet<Type>())) return Object.CreateInstance(t);
             return null;
         }
 
@@ -118,7 +83,7 @@ namespace UnityEngine
             if (!seen.Add(t)) return false;
             foreach (var f in UnityContractResolver.Fields(t))
             {
-                var ft = f.FieldType.IsArray ? f.FieldType.GetElementType() : IsList(f.FieldType) ? f.FieldType.GetGenericArguments()[0] : f.FieldType;
+                var ft = f.FieldType.IsArray ? f.FieldType.GetElementType() : Object.IsList(f.FieldType) ? f.FieldType.GetGenericArguments()[0] : f.FieldType;
                 if (ft == root || (!ft.IsPrimitive && ft != typeof(string) && Recursive(root, ft, seen))) return true;
             }
             return false;
@@ -142,8 +107,7 @@ namespace UnityEngine
                         if (c.Assembly == typeof(Object).Assembly && typeof(Object).IsAssignableFrom(c)) continue;
                         foreach (var f in c.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                         {
-                            if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly || f.IsLiteral) continue;
-                            if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
+                            if (!Object.IsMarkedSerialized(f)) continue;
                             if (IsSupported(f.FieldType)) list.Add(f);
                         }
                     }
@@ -170,7 +134,7 @@ namespace UnityEngine
             protected override JsonObjectContract CreateObjectContract(Type objectType)
             {
                 var contract = base.CreateObjectContract(objectType);
-                contract.DefaultCreator = () => Create(objectType);
+                contract.DefaultCreator = () => Object.CreateInstance(objectType);
                 contract.DefaultCreatorNonPublic = false;
                 contract.OverrideCreator = null;
                 return contract;

@@ -36,8 +36,6 @@ namespace UnityEngine
 
         internal virtual void SetName(string value) => m_Name = value;
 
-        public int GetInstanceID() => m_InstanceID;
-
         public override string ToString() => $"{name} ({GetType().FullName})";
 
         public override int GetHashCode() => m_InstanceID;
@@ -65,12 +63,6 @@ namespace UnityEngine
         {
             if (IsNullOrDestroyed(obj)) return;
             Engine.QueueDestroy(obj, t);
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            if (IsNullOrDestroyed(obj)) return;
-            Engine.DestroyNow(obj);
         }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
@@ -147,7 +139,7 @@ namespace UnityEngine
             return copy;
         }
 
-        // ---- Unity's serialization rules, as used by Instantiate and AddComponent ----
+        // ---- Unity's serialization rules, as used by Instantiate, AddComponent and JsonUtility ----
 
         private static readonly Assembly StubAssembly = typeof(Object).Assembly;
         private static readonly Dictionary<Type, List<FieldInfo>> s_CopyFields = new Dictionary<Type, List<FieldInfo>>();
@@ -170,11 +162,11 @@ namespace UnityEngine
             return false;
         }
 
-        private static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
+        internal static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
 
-        private static bool IsSerializableClass(Type t) =>
-            t.IsClass && !t.IsAbstract && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t)
-            && t.Assembly != typeof(object).Assembly && !typeof(Object).IsAssignableFrom(t);
+        internal static bool IsCustomSerializable(Type t) =>
+            !t.IsAbstract && !t.IsInterface && !t.IsPrimitive && !t.IsEnum && t.IsDefined(typeof(SerializableAttribute), false)
+            && t.Assembly != typeof(object).Assembly && !typeof(Delegate).IsAssignableFrom(t) && !typeof(Object).IsAssignableFrom(t);
 
         private static bool IsSerializableType(Type t)
         {
@@ -190,11 +182,12 @@ namespace UnityEngine
                 return !e.IsArray && !IsList(e) && IsSerializableType(e);
             }
             if (t.IsValueType)
-                return t.Assembly == StubAssembly || (t.IsDefined(typeof(SerializableAttribute), false) && t.Assembly != typeof(object).Assembly);
-            return IsUnityEvent(t) || IsSerializableClass(t);
+                return t.Assembly == StubAssembly || IsCustomSerializable(t);
+            return IsUnityEvent(t) || IsCustomSerializable(t);
         }
 
-        private static bool IsMarkedSerialized(FieldInfo f) => f.IsPublic || f.IsDefined(typeof(SerializeField), false);
+        internal static bool IsMarkedSerialized(FieldInfo f) =>
+            !f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly && !f.IsLiteral && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
 
         // Stand-in types copy every instance field but [NonSerialized] ones; other code follows Unity's rule.
         private static List<FieldInfo> CopyableFields(Type t)
@@ -206,7 +199,7 @@ namespace UnityEngine
                 foreach (var f in c.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsLiteral) continue;
-                    if (c.Assembly != StubAssembly && (f.IsInitOnly || !IsMarkedSerialized(f) || !IsSerializableType(f.FieldType))) continue;
+                    if (c.Assembly != StubAssembly && (!IsMarkedSerialized(f) || !IsSerializableType(f.FieldType))) continue;
                     list.Add(f);
                 }
             }
@@ -246,7 +239,7 @@ namespace UnityEngine
                 foreach (DictionaryEntry de in (IDictionary)v) nd[de.Key] = CopyValue(de.Value, map, depth + 1);
                 return nd;
             }
-            if (IsUnityEvent(t) || IsSerializableClass(t))
+            if (IsUnityEvent(t) || IsCustomSerializable(t))
             {
                 var n = CreateInstance(t);
                 CopyFields(v, n, map, depth + 1);
@@ -266,8 +259,8 @@ namespace UnityEngine
                 {
                     foreach (var f in c.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly || f.IsLiteral || !IsMarkedSerialized(f)) continue;
-                        if (IsUnityEvent(f.FieldType) ? !f.FieldType.IsAbstract : IsSerializableClass(f.FieldType)) list.Add(f);
+                        if (!IsMarkedSerialized(f)) continue;
+                        if (IsUnityEvent(f.FieldType) ? !f.FieldType.IsAbstract : !f.FieldType.IsValueType && IsCustomSerializable(f.FieldType)) list.Add(f);
                     }
                 }
                 s_FillFields[t] = list;
