@@ -8,7 +8,6 @@ namespace UnityEngine
     public enum CameraClearFlags
     {
         Skybox = 1,
-        Color = 2,
         SolidColor = 2,
         Depth = 3,
         Nothing = 4,
@@ -17,24 +16,13 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         internal float m_FieldOfView = 60f;
-        internal float m_NearClipPlane = 0.3f;
-        internal float m_FarClipPlane = 1000f;
-        internal bool m_Orthographic;
-        internal float m_OrthographicSize = 5f;
-        internal float m_Depth;
         internal int m_CullingMask = -1;
         internal Color m_BackgroundColor = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0.019607844f);
         internal CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
         internal Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
         internal RenderTexture m_TargetTexture;
-        internal float m_Aspect = -1f;
 
         public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = value; }
-        public float nearClipPlane { get => m_NearClipPlane; set => m_NearClipPlane = value; }
-        public float farClipPlane { get => m_FarClipPlane; set => m_FarClipPlane = value; }
-        public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
-        public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
-        public float depth { get => m_Depth; set => m_Depth = value; }
         public int cullingMask { get => m_CullingMask; set => m_CullingMask = value; }
         public Color backgroundColor { get => m_BackgroundColor; set => m_BackgroundColor = value; }
         public CameraClearFlags clearFlags { get => m_ClearFlags; set => m_ClearFlags = value; }
@@ -62,22 +50,6 @@ namespace UnityEngine
             }
         }
 
-        public int pixelWidth => Mathf.RoundToInt(pixelRect.width);
-        public int pixelHeight => Mathf.RoundToInt(pixelRect.height);
-
-        public float aspect
-        {
-            get
-            {
-                if (m_Aspect > 0f) return m_Aspect;
-                var r = pixelRect;
-                return r.height > 0f ? r.width / r.height : 1f;
-            }
-            set => m_Aspect = value;
-        }
-
-        public void ResetAspect() => m_Aspect = -1f;
-
         public void Render()
         {
             var target = m_TargetTexture;
@@ -100,8 +72,6 @@ namespace UnityEngine
 
         // World-space box; the VRM stand-in sets it from the mesh, as Unity allows since 2021.2.
         public Bounds bounds { get => m_Bounds; set => m_Bounds = value; }
-
-        public bool isVisible => m_Enabled && gameObject != null && gameObject.activeInHierarchy;
 
         public Material sharedMaterial
         {
@@ -221,7 +191,6 @@ namespace UnityEngine
         internal Dictionary<int, float> m_Floats = new Dictionary<int, float>();
         internal Dictionary<int, Color> m_Colors = new Dictionary<int, Color>();
         internal List<string> m_Keywords = new List<string>();
-        private static readonly int ColorId = Shader.PropertyToID("_Color");
 
         public Material(Shader shader)
         {
@@ -240,30 +209,14 @@ namespace UnityEngine
 
         public Shader shader { get => m_Shader; set => m_Shader = value; }
 
-        public Color color { get => GetColor(ColorId); set => SetColor(ColorId, value); }
-
-        public string[] shaderKeywords
-        {
-            get => m_Keywords.ToArray();
-            set => m_Keywords = value == null ? new List<string>() : new List<string>(value);
-        }
-
         public bool HasProperty(int nameID) => m_Floats.ContainsKey(nameID) || m_Colors.ContainsKey(nameID);
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
 
         public float GetFloat(int nameID) => m_Floats.TryGetValue(nameID, out var v) ? v : 0f;
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
         public void SetFloat(int nameID, float value) => m_Floats[nameID] = value;
-        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
-        public int GetInt(int nameID) => (int)GetFloat(nameID);
-        public int GetInt(string name) => (int)GetFloat(name);
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public void SetInt(string name, int value) => SetFloat(name, value);
 
         public Color GetColor(int nameID) => m_Colors.TryGetValue(nameID, out var c) ? c : new Color(0f, 0f, 0f, 0f);
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public void SetColor(int nameID, Color value) => m_Colors[nameID] = value;
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
 
         public void EnableKeyword(string keyword)
         {
@@ -271,6 +224,5 @@ namespace UnityEngine
         }
 
         public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
     }
 }

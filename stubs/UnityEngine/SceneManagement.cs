@@ -22,7 +22,6 @@ namespace UnityEngine.SceneManagement
     [Flags]
     public enum UnloadSceneOptions
     {
-        None = 0,
         UnloadAllEmbeddedSceneObjects = 1,
     }
 
@@ -40,10 +39,6 @@ namespace UnityEngine.SceneManagement
         public bool isLoaded => m_Data != null && m_Data.loaded;
 
         public int handle => m_Data?.handle ?? 0;
-
-        public int rootCount => isLoaded ? m_Data.roots.Count : 0;
-
-        public bool IsValid() => m_Data != null;
 
         public GameObject[] GetRootGameObjects()
         {
@@ -111,11 +106,7 @@ namespace UnityEngine.SceneManagement
             return true;
         }
 
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName), UnloadSceneOptions.None);
-
         public static AsyncOperation UnloadSceneAsync(string sceneName, UnloadSceneOptions options) => UnloadSceneAsync(GetSceneByName(sceneName), options);
-
-        public static AsyncOperation UnloadSceneAsync(Scene scene) => UnloadSceneAsync(scene, UnloadSceneOptions.None);
 
         public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options)
         {

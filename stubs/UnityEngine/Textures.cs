@@ -22,7 +22,6 @@ namespace UnityEngine
     {
         Point = 0,
         Bilinear = 1,
-        Trilinear = 2,
     }
 
     public class Texture : Object
@@ -81,8 +80,6 @@ namespace UnityEngine
             m_MipChain = mipChain;
         }
 
-        public TextureFormat format => m_Format;
-
         public override int mipmapCount
         {
             get
@@ -95,15 +92,6 @@ namespace UnityEngine
         }
 
         public Color32[] GetPixels32() => (Color32[])m_Pixels.Clone();
-
-        public Color32[] GetPixels32(int miplevel) => GetPixels32();
-
-        public Color[] GetPixels()
-        {
-            var result = new Color[m_Pixels.Length];
-            for (int i = 0; i < result.Length; i++) result[i] = m_Pixels[i];
-            return result;
-        }
 
         public void SetPixels32(Color32[] colors)
         {
@@ -122,21 +110,8 @@ namespace UnityEngine
                 Array.Copy(colors, row * blockWidth, m_Pixels, (y + row) * m_Width + x, blockWidth);
         }
 
-        // Outside the texture the coordinates repeat (Unity's default wrap mode).
-        public Color GetPixel(int x, int y)
-        {
-            x = ((x % m_Width) + m_Width) % m_Width;
-            y = ((y % m_Height) + m_Height) % m_Height;
-            return m_Pixels[y * m_Width + x];
-        }
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) m_Pixels[y * m_Width + x] = color;
-        }
-
         // Copies the source rect of RenderTexture.active to (destX, destY); parts outside either texture are skipped.
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
+        public void ReadPixels(Rect source, int destX, int destY)
         {
             var src = RenderTexture.active;
             if (src == null)
@@ -162,30 +137,13 @@ namespace UnityEngine
         }
 
         // The stand-in keeps one copy of the pixels, so there is nothing to upload.
-        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
+        public void Apply()
         {
-        }
-
-        public bool Reinitialize(int width, int height)
-        {
-            Allocate(width, height);
-            return true;
-        }
-
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            Allocate(width, height);
-            m_Format = format;
-            m_MipChain = hasMipMap;
-            return true;
         }
     }
 
     public class RenderTexture : Texture
     {
-        internal int m_Depth;
-        internal RenderTextureFormat m_Format;
-        [NonSerialized] internal bool m_Created;
         private static RenderTexture s_Active;
 
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default)
@@ -195,8 +153,6 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             Allocate(width, height);
-            m_Depth = depth;
-            m_Format = format;
         }
 
         public static RenderTexture active
@@ -205,22 +161,9 @@ namespace UnityEngine
             set => s_Active = value;
         }
 
-        public int depth => m_Depth;
-        public RenderTextureFormat format => m_Format;
-
         public bool Create()
         {
-            m_Created = true;
             return true;
-        }
-
-        public bool IsCreated() => m_Created;
-
-        // Frees the contents; they come back cleared when the texture is used again.
-        public void Release()
-        {
-            m_Created = false;
-            Array.Clear(m_Pixels, 0, m_Pixels.Length);
         }
 
         internal void Clear(Color color, int x0, int y0, int x1, int y1)
@@ -229,7 +172,6 @@ namespace UnityEngine
             for (int y = Math.Max(y0, 0); y < Math.Min(y1, m_Height); y++)
                 for (int x = Math.Max(x0, 0); x < Math.Min(x1, m_Width); x++)
                     m_Pixels[y * m_Width + x] = c;
-            m_Created = true;
         }
     }
 
@@ -246,7 +188,6 @@ namespace UnityEngine
                 for (int x = 0; x < dest.m_Width; x++)
                     dest.m_Pixels[y * dest.m_Width + x] = source.Sample((x + 0.5f) / dest.m_Width, v);
             }
-            dest.m_Created = true;
         }
     }
 
@@ -281,7 +222,7 @@ namespace UnityEngine
         }
 
         // Replaces size and contents with the image's; PNG becomes ARGB32, other formats RGB24. False on bad data.
-        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable = false)
+        public static bool LoadImage(this Texture2D tex, byte[] data)
         {
             if (tex == null) throw new ArgumentNullException(nameof(tex));
             if (data == null || data.Length == 0) return false;
@@ -313,8 +254,6 @@ namespace UnityEngine
     {
         internal Texture2D m_Texture;
         internal Rect m_Rect;
-        internal Vector2 m_Pivot;
-        internal float m_PixelsPerUnit;
 
         private Sprite()
         {
@@ -322,17 +261,14 @@ namespace UnityEngine
 
         public Texture2D texture => m_Texture;
         public Rect rect => m_Rect;
-        // In pixels from the rect's bottom-left corner, as Unity reports it.
-        public Vector2 pivot => new Vector2(m_Pivot.x * m_Rect.width, m_Pivot.y * m_Rect.height);
-        public float pixelsPerUnit => m_PixelsPerUnit;
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
             if (texture == null) throw new ArgumentNullException(nameof(texture));
             if (rect.x < 0 || rect.y < 0 || rect.width < 0 || rect.height < 0
                 || rect.x + rect.width > texture.width || rect.y + rect.height > texture.height)
                 throw new ArgumentException($"Could not create sprite ({rect.x}, {rect.y}, {rect.width}, {rect.height}) from a {texture.width}x{texture.height} texture.");
-            return new Sprite { m_Texture = texture, m_Rect = rect, m_Pivot = pivot, m_PixelsPerUnit = pixelsPerUnit };
+            return new Sprite { m_Texture = texture, m_Rect = rect };
         }
     }
 }

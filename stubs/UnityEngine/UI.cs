@@ -11,8 +11,6 @@ namespace UnityEngine.UI
     {
         public virtual Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
 
-        public virtual bool raycastTarget { get; set; } = true;
-
         public RectTransform rectTransform => transform as RectTransform;
     }
 
@@ -23,8 +21,6 @@ namespace UnityEngine.UI
     public class Image : MaskableGraphic
     {
         public Sprite sprite { get; set; }
-
-        public bool preserveAspect { get; set; }
     }
 
     public class Text : MaskableGraphic
@@ -37,16 +33,12 @@ namespace UnityEngine.UI
             get => m_Text;
             set => m_Text = value ?? string.Empty;
         }
-
-        public int fontSize { get; set; } = 14;
     }
 
     public class Selectable : UIBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler,
         IPointerUpHandler, ISelectHandler, IDeselectHandler
     {
         private bool m_Interactable = true;
-
-        public Graphic targetGraphic { get; set; }
 
         // Turning it off drops the selection if this object holds it.
         public bool interactable
@@ -69,15 +61,6 @@ namespace UnityEngine.UI
         public virtual bool IsInteractable()
         {
             return m_Interactable;
-        }
-
-        protected override void Awake()
-        {
-            base.Awake();
-            if (targetGraphic == null)
-            {
-                targetGraphic = GetComponent<Graphic>();
-            }
         }
 
         // A left press selects the object (Unity's default navigation); the other handlers only
@@ -137,7 +120,6 @@ namespace UnityEngine.UI
         {
         }
 
-        public Graphic graphic;
         public ToggleEvent onValueChanged = new ToggleEvent();
         private bool m_IsOn;
 
@@ -184,12 +166,11 @@ namespace UnityEngine.UI
 
         private float m_MinValue = 0f;
         private float m_MaxValue = 1f;
-        private bool m_WholeNumbers;
         private float m_Value;
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
-        // Changing the range or rounding re-clamps the value, and notifies if that changes it.
+        // Changing the range re-clamps the value, and notifies if that changes it.
         public float minValue
         {
             get => m_MinValue;
@@ -216,22 +197,9 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool wholeNumbers
-        {
-            get => m_WholeNumbers;
-            set
-            {
-                if (m_WholeNumbers != value)
-                {
-                    m_WholeNumbers = value;
-                    Set(m_Value, true);
-                }
-            }
-        }
-
         public virtual float value
         {
-            get => m_WholeNumbers ? (float)Math.Round(m_Value) : m_Value;
+            get => m_Value;
             set => Set(value, true);
         }
 
@@ -250,7 +218,7 @@ namespace UnityEngine.UI
         {
             // Mathf.Clamp's order of tests (no exception when min > max).
             float v = input < m_MinValue ? m_MinValue : input > m_MaxValue ? m_MaxValue : input;
-            return m_WholeNumbers ? (float)Math.Round(v) : v;
+            return v;
         }
 
         protected virtual void Set(float input, bool sendCallback)
@@ -273,24 +241,12 @@ namespace UnityEngine.UI
         [Serializable]
         public class OptionData
         {
-            public OptionData()
-            {
-            }
-
             public OptionData(string text)
             {
                 this.text = text;
             }
 
-            public OptionData(string text, Sprite image)
-            {
-                this.text = text;
-                this.image = image;
-            }
-
             public string text { get; set; }
-
-            public Sprite image { get; set; }
         }
 
         [Serializable]
@@ -365,25 +321,12 @@ namespace UnityEngine.UI
             }
         }
 
-        public void AddOptions(List<OptionData> options)
-        {
-            m_Options.AddRange(options);
-            RefreshShownValue();
-        }
-
         public void AddOptions(List<string> options)
         {
             foreach (var s in options)
             {
                 m_Options.Add(new OptionData(s));
             }
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            m_Options.Clear();
-            m_Value = 0;
             RefreshShownValue();
         }
 
@@ -418,11 +361,6 @@ namespace UnityEngine.UI
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-
-        public void SetTextWithoutNotify(string input)
-        {
-            SetText(input, false);
-        }
 
         protected virtual void SetText(string input, bool sendCallback)
         {
