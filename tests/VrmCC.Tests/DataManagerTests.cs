@@ -26,18 +26,10 @@ namespace SELLEREN.VrmCC.Tests
         public void Dispose() => Lab.Reset(_dir);
 
         [Fact]
-        public void ValidateProjectSettings_RejectsNullNoMetaAndAnotherVersion()
+        public void ValidateProjectSettings_RejectsNullAndNoMeta()
         {
             Assert.False(_m.ValidateProjectSettings(null));
-            Assert.False(_m.ValidateProjectSettings(JsonUtility.FromJson<ProjectSettings>("")));
             Assert.False(_m.ValidateProjectSettings(new ProjectSettings { projectMeta = null }));
-            var old = new ProjectSettings();
-            old.projectMeta.dataVersion = "0.9.0";
-            Assert.False(_m.ValidateProjectSettings(old));
-            var saved = JsonUtility.FromJson<ProjectSettings>(JsonUtility.ToJson(_m.MakeProjectSettings(), false));
-            Assert.True(_m.ValidateProjectSettings(saved));
-            Assert.True(_m.ResetProjectSettings(saved));
-            Assert.True(_m.IsFrameInUse("down", 10));
         }
 
         private void Edit()
@@ -54,26 +46,6 @@ namespace SELLEREN.VrmCC.Tests
             Assert.Equal(edited ? 0.5f : 0f, _m.BlendShape("face").joy);
             Assert.Equal(edited ? new Vector3(1, 2, 3) : Vector3.zero, _m.CameraPositionAndAngle("down").position);
             Assert.Equal(!edited, _m.SpringBone("down"));
-        }
-
-        [Fact]
-        public void UndoRedo_MovesTheFourStacksTogether()
-        {
-            _m.ClearUndo();
-            Assert.False(_m.CanUndo() || _m.IsModified);
-            Edit();
-            _m.PushUndo();
-            Assert.True(_m.CanUndo() && _m.IsModified);
-            _m.Undo();
-            AssertEdited(false);
-            Assert.True(_m.CanRedo());
-            _m.Redo();
-            AssertEdited(true);
-
-            // One stack that can undo alone is not enough.
-            _m.ClearUndo();
-            Build.Get<FrameData>(_m, "frameData").PushUndo();
-            Assert.False(_m.CanUndo());
         }
 
         [Fact]

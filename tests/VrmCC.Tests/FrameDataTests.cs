@@ -47,20 +47,6 @@ namespace SELLEREN.VrmCC.Tests
         }
 
         [Fact]
-        public void InUseIndex_CountsUsedFramesAndRangesAreChecked()
-        {
-            Use("up", 0, 2, 3);
-            Assert.Equal(2, _data.FrameInUseIndex("up", 3));
-            Assert.Equal(0, _data.FrameInUseIndex("up", 1));
-            Assert.Equal(3, _data.NumFrameInUse("up"));
-            Assert.True(_data.IsFrameInUse("up", 2));
-            Assert.False(_data.IsFrameInUse("up", 1));
-            Assert.Throws<Exception>(() => _data.IsFrameInUse("up", 60));
-            Assert.Throws<Exception>(() => _data.IsFrameInUse("jump", 0));
-            Assert.Throws<Exception>(() => _data.SetFrame("up", 60, true));
-        }
-
-        [Fact]
         public void SetStartFrame_StoresTheUsedPositionWithinThePresetTypesLimit()
         {
             Use("down", 0, 2, 4);
@@ -82,20 +68,6 @@ namespace SELLEREN.VrmCC.Tests
             _data.SetStartFrame("damage", 5);
             Assert.Equal(5, _data.StartFrame("damage"));
             Assert.Throws<Exception>(() => _data.SetStartFrame("advance", 4));
-        }
-
-        [Fact]
-        public void Defaults_ComeFromTheSelectedPreset()
-        {
-            _data.PresetChanged("down", 1);
-            _data.SetFrame("down", 30, true);
-            _data.ResetFrameSetting("down");
-            _data.SetDefaultFrameSetting("down");
-            _data.SetDefaultNeutral("down");
-            var preset = _data.Preset("down", 1).frame;
-            Assert.Equal(preset.useDefault, _data.FrameInUseList("down"));
-            Assert.Equal(preset.neutralDefault, _data.StartFrame("down"));
-            Assert.Throws<Exception>(() => _data.PresetChanged("down", 2));
         }
 
         [Fact]

@@ -37,19 +37,21 @@ namespace SELLEREN.VrmCC.Tests
         [Fact]
         public void Job02_ModelList_ReadsBothFoldersIntoTheCacheAndSkipsAnUnreadableFile()
         {
+            var colour = new Color32(200, 40, 10, 255);
+            var thumb = new Texture2D(1, 1, TextureFormat.ARGB32, false);
+            thumb.SetPixels32(new[] { colour });
             using var app = new App(before: data =>
             {
-                VrmFiles.Make(Path.Combine(data, "VRM", "hero.vrm"), "title", "Hero");
+                VrmFiles.Make(Path.Combine(data, "VRM", "hero.vrm"), thumb.EncodeToPNG(), "title", "Hero");
                 File.WriteAllText(Path.Combine(data, "VRM", "broken.vrm"), "not a model");
             });
             var bundled = app.Manager.SelectVrm(0).Single();
             Assert.Equal(("actor02", Actor, VrmFiles.Placeholder), (bundled.Title, bundled.Hash, bundled.Path));
-            var thumb = new Texture2D(2, 2);
-            thumb.LoadImage(bundled.Thumb);
-            Assert.Equal((200, 200), (thumb.width, thumb.height));
 
             var user = app.Manager.SelectVrm(1).Single();
             Assert.Equal(("Hero", VrmFiles.Md5(app.UserVrm("hero.vrm"))), (user.Title, user.Hash));
+            thumb.LoadImage(user.Thumb);
+            Assert.Equal((200, colour), (thumb.width, thumb.GetPixels32()[200 * 100 + 100]));
             Assert.Equal(new[] { Actor }, app.Listed);
             Assert.Equal(200, (int)app.Get<UnityEngine.UI.Image>("Thumbnail/image").sprite.rect.width);
             Assert.True(app.Enabled("tabUser"));

@@ -188,7 +188,7 @@ namespace SELLEREN.VrmCC.Tests
         }
 
         [Fact]
-        public void Job14_Cameras_ShutterStoresTheOrbitedViewAndResetReturnsThePreview()
+        public void Job14_Cameras_ShutterStoresTheOrbitedAndPannedViewAndResetReturnsThePreview()
         {
             using var app = new App();
             app.ToModelScene();
@@ -197,9 +197,12 @@ namespace SELLEREN.VrmCC.Tests
             var fitted = front.position;
             var up = m.CameraPositionAndAngle("up");
 
-            app.Do("drag previewCameraController 0 20 0", "click shutterButton");
-            Assert.True((front.position - fitted).magnitude > 0.1f);
-            Lab.Near(front.position, m.CameraPositionAndAngle("down").position);
+            app.Do("drag previewCameraController 0 20 0", "drag previewCameraController 1 10 0", "click shutterButton");
+            Assert.False(front.position == fitted);
+            var (position, rotation) = m.CameraPositionAndAngle("down");
+            Lab.Near(front.position, position);
+            // Panned right, the orbit centre (the rig at 0.8) sits right of the stored camera's view.
+            Assert.True((Quaternion.Inverse(rotation) * new Vector3(-position.x, 0.8f - position.y, -position.z)).x > 0.1f);
             Assert.Equal(up, m.CameraPositionAndAngle("up"));
             Assert.True(m.CanUndo());
 

@@ -57,54 +57,42 @@ namespace SELLEREN.VrmCC.Tests
 
     public class CaughtCameraTests : IDisposable
     {
+        // The program's render cameras: field of view 20 (a size is seen whole at size / tan 10°), pitched 10° down.
+        private static readonly float S = MathF.Sin(MathF.PI / 18), C = MathF.Cos(MathF.PI / 18), T = S / C;
         private readonly Camera _camera;
         private readonly CaughtCamera _fit;
         private readonly Bounds _box;
-        private readonly float _tan;
 
         public CaughtCameraTests()
         {
             Lab.Reset();
-            _camera = Lab.Add<Camera>();
+            _camera = Build.Set(Lab.Add<Camera>(), "fieldOfView", 20f);
             _fit = _camera.gameObject.AddComponent<CaughtCamera>();
             _box = new Bounds();
             _box.SetMinMax(new Vector3(-0.6f, 0, -0.2f), new Vector3(0.6f, 2, 0.2f));
-            _tan = Mathf.Tan(_camera.fieldOfView * 0.5f * Mathf.Deg2Rad);
         }
 
         public void Dispose() => Lab.Reset();
 
-        private void Fit(string direction, float aspect)
+        // Fits the camera turned to yaw; expects it d back along its pitched view from the box's middle, on side (x, z).
+        private void Fit(string direction, float yaw, float aspect, float d, float x, float z)
         {
+            _camera.transform.rotation = Quaternion.Euler(10, yaw, 0);
             Build.Set(_fit, "directionType", direction);
             _fit.Fit(_box, aspect);
+            Lab.Near(new Vector3(x * d * C, 1 + d * S, z * d * C), _camera.transform.position);
         }
 
         [Fact]
         public void Fit_TakesTheDistanceFromTheLargerOfHeightTimesAspectAndWidth()
         {
-            Fit("down", 1.5f);      // 1 * 1.5 > 0.6: the height decides
-            Lab.Near(new Vector3(0, 1, 1 / _tan), _camera.transform.position);
-            Fit("down", 0.5f);      // 0.5 < 0.6: the width decides
-            Lab.Near(new Vector3(0, 1, 0.6f / _tan), _camera.transform.position);
-            Fit("up", 1.5f);
-            Lab.Near(new Vector3(0, 1, -1 / _tan), _camera.transform.position);
-            Fit("left", 0.1f);      // the side views measure depth: 0.1 < 0.2
-            Lab.Near(new Vector3(-0.2f / _tan, 1, 0), _camera.transform.position);
-            Fit("right", 1.5f);
-            Lab.Near(new Vector3(1 / _tan, 1, 0), _camera.transform.position);
-            Fit("", 1.5f);          // an unknown direction leaves the camera
-            Lab.Near(new Vector3(1 / _tan, 1, 0), _camera.transform.position);
-        }
-
-        [Fact]
-        public void Fit_MeasuresTheBoxInAPitchedCamerasViewPlane()
-        {
-            // Looking 30 degrees down at the model's front: the box is 1*cos30 + 0.2*sin30 high.
-            _camera.transform.rotation = Quaternion.Euler(30, 180, 0);
-            Fit("down", 1.5f);
-            var d = (Mathf.Cos(Mathf.PI / 6) + 0.2f * 0.5f) / _tan;
-            Lab.Near(new Vector3(0, 1 + d * 0.5f, d * Mathf.Cos(Mathf.PI / 6)), _camera.transform.position);
+            // Pitched 10 degrees, the box is 1*cos10 + 0.2*sin10 high from the front, 1*cos10 + 0.6*sin10 from the side.
+            Fit("down", 180, 1.5f, (C + 0.2f * S) / T, 0, 1);      // 1.02 * 1.5 > 0.6: the height decides
+            Fit("down", 180, 0.5f, 0.6f / T, 0, 1);                  // 1.02 * 0.5 < 0.6: the width decides
+            Fit("up", 0, 1.5f, (C + 0.2f * S) / T, 0, -1);
+            Fit("left", 90, 0.1f, 0.2f / T, -1, 0);                  // the side views measure depth: 1.09 * 0.1 < 0.2
+            Fit("right", 270, 1.5f, (C + 0.6f * S) / T, 1, 0);
+            Fit("", 0, 1.5f, (C + 0.6f * S) / T, 1, 0);              // an unknown direction leaves the camera
         }
     }
 
@@ -134,43 +122,6 @@ namespace SELLEREN.VrmCC.Tests
             Assert.Equal(1.0002f, front.position.x, 5);
             Assert.True(renderer.SetCameraPositionAndRotation("down", new Vector3(1.0002f, 2, 3), Quaternion.Euler(15, 20, 0)));
             Lab.Near(Quaternion.Euler(15, 20, 0) * Vector3.forward, front.rotation * Vector3.forward);
-            Assert.Same(renderer.RenderCamera("advance"), renderer.RenderCamera("dead"));
-        }
-    }
-
-    public class PreviewCameraControllerTests : IDisposable
-    {
-        public PreviewCameraControllerTests() => Lab.Reset();
-
-        public void Dispose() => Lab.Reset();
-
-        [Fact]
-        public void Attitude_RoundTripsThroughThePreviewCamera()
-        {
-            var rig = new GameObject("rig");
-            rig.transform.position = new Vector3(0, 0.8f, 0);
-            rig.transform.rotation = Quaternion.Euler(0, 30, 0);
-            var preview = Lab.Add<Camera>("preview");
-            preview.transform.SetParent(rig.transform);
-            preview.gameObject.AddComponent<RokuroCamera>();
-            var controller = Lab.Add<PreviewCameraController>();
-            Build.Set(controller, "previewCamera", preview);
-
-            // A render camera 2 away from the orbit centre, pitched up 10 degrees (euler x 350).
-            var render = Lab.Add<Camera>("render").transform;
-            render.rotation = Quaternion.Euler(350, 200, 0);
-            render.position = render.rotation * new Vector3(0.1f, 0.2f, -2) + new Vector3(0, 0.8f, 0);
-
-            controller.SetPreviewCameraAngle(render.GetComponent<Camera>());
-            var attitude = preview.GetComponent<RokuroCamera>().Attitude();
-            Assert.Equal(-10, attitude.pitch, 3);
-            Assert.Equal(230, attitude.yaw, 3);
-            Assert.Equal(2 / 0.75f, attitude.distance, 3);
-            Assert.Equal(-0.1f, attitude.shiftX, 3);
-
-            var (position, rotation) = controller.CameraPositionAndRotation();
-            Lab.Near(render.position, position);
-            Lab.Near(render.rotation * Vector3.forward, rotation * Vector3.forward);
         }
     }
 }

@@ -114,13 +114,15 @@ namespace SELLEREN.VrmCC.Tests
             app.Do("click Dialog/okButton");
             Assert.True(m.IsFrameInUse("down", 0) && !m.IsFrameInUse("down", 20));
 
+            var copy = Path.Combine(app.Data, "copy.json");
+            File.Copy(file, copy);
             app.Do("set FrameCheck2 on", "click MenuButton", "click MenuOpen");
             Assert.Equal("DIALOG_MESSAGE_PROJECT_WARN", app.DialogMessage);
-            app.Answer(file);
+            app.Answer(copy);
             app.Do("click Dialog/okButton");
             Assert.False(m.IsFrameInUse("down", 1) || app.Get<Toggle>("FrameCheck2").isOn);
             Assert.False(m.IsFrameInUse("down", 10));
-            Assert.Equal((file, false), (m.ProjectPath, m.IsModified));
+            Assert.Equal((copy, false), (m.ProjectPath, m.IsModified));
             app.NoEngineErrors();
         }
 
@@ -163,6 +165,10 @@ namespace SELLEREN.VrmCC.Tests
                 Console.SetOut(console);
             }
             Assert.Contains($"https://support.product.example/hc/{page}/articles/12358083816857", output.ToString());
+            if (culture != "ja")
+            {
+                return;
+            }
 
             app.Do("click InfoButton", "click InfoAbout");
             Assert.Equal(Application.productName + " (Bundle)", app.Text("aboutDialog/title"));

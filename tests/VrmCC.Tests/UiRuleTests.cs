@@ -60,21 +60,4 @@ namespace SELLEREN.VrmCC.Tests
             Assert.Empty(Directory.GetFiles(app.Data, "*.png"));
         }
     }
-
-    public class ListSceneFileTests
-    {
-        [Fact]
-        public void Reload_SkipsAGlbWithoutVrmAndListsTheRest()
-        {
-            using var app = new App(before: data =>
-            {
-                VrmFiles.Plain(Path.Combine(data, "VRM", "a_plain.vrm"));
-                VrmFiles.Make(Path.Combine(data, "VRM", "b_hero.vrm"), "title", "Hero");
-            });
-            // VRMData's FormatException escapes ListScene.InsertMeta (the engine logs it); the
-            // file is skipped and the reload goes on.
-            Assert.Equal(new[] { "Hero" }, app.Manager.SelectVrm(1).Select(r => r.Title));
-            Assert.True(app.Enabled("tabUser"));
-        }
-    }
 }

@@ -12,20 +12,19 @@ namespace SELLEREN.VrmCC.Tests
         public static string Placeholder => Path.Combine(Application.streamingAssetsPath, "VRM", "actor02.vrm");
 
         // Copies the placeholder to path with the given meta fields (e.g. "title", "Hero") patched
-        // into the GLB's JSON chunk; returns path.
-        public static string Make(string path, params string[] meta) => Write(path, json =>
+        // into the GLB's JSON chunk, and its thumbnail image replaced by a PNG if one is given; returns path.
+        public static string Make(string path, params string[] meta) => Make(path, null, meta);
+
+        public static string Make(string path, byte[] thumbnail, params string[] meta) => Write(path, json =>
         {
             for (var i = 0; i + 1 < meta.Length; i += 2)
             {
                 json["extensions"]["VRM"]["meta"][meta[i]] = meta[i + 1];
             }
-        });
-
-        // A valid glTF binary without the VRM extension.
-        public static string Plain(string path) => Write(path, json =>
-        {
-            json.Remove("extensions");
-            json.Remove("extensionsUsed");
+            if (thumbnail != null)
+            {
+                json["images"][0] = new JObject { ["uri"] = "data:image/png;base64," + Convert.ToBase64String(thumbnail) };
+            }
         });
 
         private static string Write(string path, Action<JObject> edit)
