@@ -36,7 +36,7 @@ namespace SELLEREN.VrmCC.Tests
 
         public static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f)
         {
-            Assert.True(Math.Abs(expected.x - actual.x) + Math.Abs(expected.y - actual.y) + Math.Abs(expected.z - actual.z) < tolerance, $"expected {expected}, got {actual}");
+            Assert.True((expected - actual).magnitude < tolerance, $"expected {expected}, got {actual}");
         }
     }
 }

@@ -198,7 +198,7 @@ namespace SELLEREN.VrmCC.Tests
             var up = m.CameraPositionAndAngle("up");
 
             app.Do("drag previewCameraController 0 20 0", "drag previewCameraController 1 10 0", "click shutterButton");
-            Assert.False(front.position == fitted);
+            Assert.True((front.position - fitted).magnitude > 0.1f);
             var (position, rotation) = m.CameraPositionAndAngle("down");
             Lab.Near(front.position, position);
             // Panned right, the orbit centre (the rig at 0.8) sits right of the stored camera's view.
