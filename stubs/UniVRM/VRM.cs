@@ -232,7 +232,7 @@ namespace VRM
 
         private static Vector3 Vec(JToken v)
         {
-            return v == null ? new Vector3(0, 0, 0) : new Vector3(-1 * ((float?)v["x"] ?? 0), (float?)v["y"] ?? 0, (float?)v["z"] ?? 0);
+            return v == null ? new Vector3(0, 0, 0) : new Vector3(-((float?)v["x"] ?? 0), (float?)v["y"] ?? 0, (float?)v["z"] ?? 0);
         }
 
         private static Transform Node(Transform[] nodes, JToken index)

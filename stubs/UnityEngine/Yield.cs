@@ -26,7 +26,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_Owner;
-        internal IEnumerator m_Routine;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal readonly List<Coroutine> m_Waiters = new List<Coroutine>();
         internal object m_Wait;
