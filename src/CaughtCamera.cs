@@ -207,12 +207,13 @@ namespace SELLEREN.VrmCC
 		/// <summary>
 		/// Fits whichever of height or width is larger relative to the aspect ratio. With a 60
 		/// degree fov, height 1, aspect 1.5 and width 1.2, 1.5 exceeds 1.2, so distance is 1 /
-		/// tan(30°), about 1.73. Zero extents give a distance of zero.
+		/// tan(30°), about 1.73. The fov is vertical, so a width that decides is divided by the
+		/// aspect first. Zero extents give a distance of zero.
 		/// </summary>
 		void UpdateDistance(float width, float fov, float aspect)
 		{
 			var height = _rotatedBounds.extents.y;
-			var axis   = height * aspect > width ? height : width; 
+			var axis   = height * aspect > width ? height : width / aspect; 
 			_distance = axis / Mathf.Tan(fov * 0.5f * Mathf.Deg2Rad);
 		}
 	}

@@ -226,6 +226,10 @@ namespace SELLEREN.VrmCC
         {
             return listData.HasVrm(group, hash);
         }
+        public void DeleteVrm(string path)
+        {
+            listData.DeleteVrm(path);
+        }
         /// <summary>
         /// Snapshots every per-motion and per-workspace setting into one object for saving. Every
         /// motion key must exist in each Settings dictionary or the indexer throws, and projectMeta
@@ -589,6 +593,7 @@ namespace SELLEREN.VrmCC
             blendShapeData.Undo();
             cameraData.Undo();
             springBoneData.Undo();
+            _isModified = true;
         }
 
         public void Redo()
@@ -597,6 +602,7 @@ namespace SELLEREN.VrmCC
             blendShapeData.Redo();
             cameraData.Redo();
             springBoneData.Redo();
+            _isModified = true;
         }
 
         /// <summary>

@@ -264,14 +264,28 @@ namespace SELLEREN.VrmCC
 
 		/// <summary>
 		/// This takes ownership of data. It destroys the source thumbnail and disposes the context
-		/// and the parsed glTF, so callers must not use data afterwards.
+		/// and the parsed glTF, so callers must not use data afterwards. It returns false, storing
+		/// nothing, when the file holds no readable VRM meta.
 		/// </summary>
-		private void InsertMeta(string file, int group, (String, GltfData) data)
+		private bool InsertMeta(string file, int group, (String, GltfData) data)
 		{
-			// Glb-VRM
-			var vrmData = new VRMData(data.Item2);
-			var context = new VRMImporterContext(vrmData);
-			var meta = context.ReadMeta(false);
+			VRMImporterContext context = null;
+			VRMMetaObject meta;
+			try
+			{
+				// Glb-VRM
+				var vrmData = new VRMData(data.Item2);
+				context = new VRMImporterContext(vrmData);
+				meta = context.ReadMeta(false);
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine($"Vrm parse error: {file}");
+				Console.WriteLine(e);
+				context?.Dispose();
+				data.Item2.Dispose();
+				return false;
+			}
 
 			var vrmMeta = new VrmCCMeta();
 			vrmMeta.Hash = data.Item1;
@@ -308,6 +322,9 @@ namespace SELLEREN.VrmCC
 				Destroy(meta.Thumbnail);
 			}
 
+			// A file imported under a name already in use replaces the file there, so the record of
+			// the replaced file goes first.
+			dataManager.DeleteVrm(file);
 			dataManager.InsertVrm(vrmMeta);
 
 			if (texture != null)
@@ -315,6 +332,7 @@ namespace SELLEREN.VrmCC
 
 			context.Dispose();
 			data.Item2.Dispose();
+			return true;
 		}
 
 		// Database integrity check
@@ -376,7 +394,11 @@ namespace SELLEREN.VrmCC
 
 				// The record is stored with the destination path before the copy, because the list
 				// is rebuilt from that path.
-				InsertMeta(destPath, 1, data);
+				if (!InsertMeta(destPath, 1, data))
+				{
+					AllInteractableEnable();
+					yield break;
+				}
 			}
 			else
 			{
@@ -395,6 +417,8 @@ namespace SELLEREN.VrmCC
 			{
 				Console.WriteLine($"Import error: {path}");
 				Console.WriteLine(e);
+				// The file did not arrive, so its record goes too.
+				dataManager.DeleteVrm(destPath);
 				AllInteractableEnable();
 				yield break;
 			}

@@ -1121,6 +1121,8 @@ namespace SELLEREN.VrmCC
                 // Export drove the render-only model through every motion, so that model is put
                 // back to the current motion, outline and blend shape.
                 StartCoroutine(ResetRenderVrm());
+                // A cancel leaves the flag cleared, so 2D playback is let go on again.
+                _isRendered = true;
                 AllInteractableEnable();
             }, exportDirName, exportBaseName));
         }

@@ -417,6 +417,9 @@ namespace SELLEREN.VrmCC
                 renderingDialog.EnableOk();
                 renderingDialog.DisableCancel();
 
+                // A cancel leaves the flag cleared, so the preview shown before the export is
+                // marked rendered again.
+                _isRendered = true;
                 AllInteractableEnable();
             }));
         }
@@ -831,7 +834,7 @@ namespace SELLEREN.VrmCC
                     break;
 
                 case (int)WorkspaceSettings.Type.Other:
-                    if (!renderedTextures.IsRendered(Animations.Picture)
+                    if (!renderedTextures.IsRendered(Animations.Face)
                         || !renderedTextures.IsRendered(Animations.Picture))
                         StartCoroutine(FaceAndPictureRendering(RenderingComplete));
                     else

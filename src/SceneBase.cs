@@ -264,7 +264,16 @@ namespace SELLEREN.VrmCC
                 }
 
                 StartCoroutine(OpenProjectFile(paths[0], json => {
-                    ProjectSettings settings = JsonUtility.FromJson<ProjectSettings>(json);
+                    // A file that is no project JSON fails validation as null settings.
+                    ProjectSettings settings = null;
+                    try
+                    {
+                        settings = JsonUtility.FromJson<ProjectSettings>(json);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine(e);
+                    }
 
                     if (!dataManager.ValidateProjectSettings(settings))
                     {
@@ -344,8 +353,8 @@ namespace SELLEREN.VrmCC
         }
 
         /// <summary>
-        /// A missing file is reported as an empty string, which the caller still parses and
-        /// validates.
+        /// A missing or unreadable file is reported as an empty string, which the caller still
+        /// parses and validates.
         /// </summary>
         private IEnumerator OpenProjectFile(string path, Action<string> complete)
         {
@@ -355,7 +364,16 @@ namespace SELLEREN.VrmCC
             // 空のファイルを指定した場合への対処としてとりあえずここにyield returnを置いておく
             yield return null;
 
-            var json = File.ReadAllText(path);
+            string json;
+            try
+            {
+                json = File.ReadAllText(path);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e);
+                json = "";
+            }
 
             complete(json);
         }
@@ -370,6 +388,7 @@ namespace SELLEREN.VrmCC
             // 空のファイルを指定した場合への対処としてとりあえずここにyield returnを置いておく
             yield return null;
 
+            // A failed write shows the failure dialog and leaves the project unsaved.
             try
             {
                 File.WriteAllText(path, json);
@@ -377,7 +396,9 @@ namespace SELLEREN.VrmCC
             catch (Exception e)
             {
                 Console.WriteLine(e);
-                throw;
+                ShowDialog("DIALOG_TITLE_FAILURE", "BLANK", () => { }, null, false);
+                AllInteractableEnable();
+                yield break;
             }
 
             complete();

@@ -77,9 +77,11 @@ namespace SELLEREN.VrmCC
                 case ".glb":
                 case ".zip":
                 {
-                    // Passing false selects the built-in pipeline generators rather than URP.
-                    await GltfUtility.LoadAsync(
+                    // Passing false selects the built-in pipeline generators rather than URP. The
+                    // instance replaces no model, so it is destroyed again.
+                    var gltfInstance = await GltfUtility.LoadAsync(
                         item.Path, VRMLoader.GetIAwaitCaller(true), VRMLoader.GetGltfMaterialGenerator(false));
+                    Destroy(gltfInstance.gameObject);
                     break;
                 }
 

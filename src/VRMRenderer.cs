@@ -75,6 +75,7 @@ namespace SELLEREN.VrmCC
 
         private void OnDestroy()
         {
+            ClearAllRenderTextures();
         }
 
         /// <summary>

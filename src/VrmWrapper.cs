@@ -28,9 +28,7 @@ namespace SELLEREN.VrmCC
         {
             set
             {
-                // Compares against whether a Blinker exists, not against the stored flag, so the
-                // early return depends on m_blink being present or absent.
-                if ((bool)m_blink == value) return;
+                if (m_enableBlinkValue == value) return;
                 m_enableBlinkValue = value;
                 if (m_blink != null) m_blink.enabled = m_enableBlinkValue;
             }
@@ -281,17 +279,17 @@ namespace SELLEREN.VrmCC
                             mat.EnableKeyword("MTOON_OUTLINE_WIDTH_SCREEN");
                         }
 
-                        // Color mode follows the same 0 / 1 / other scheme: no keyword, fixed
-                        // color, or mixed color.
+                        // Color mode 0 is a fixed color, as SetOutline(true) writes it, and 1 a mixed
+                        // one; any other value is taken as mixed.
                         if (_backUpOutlineColorMode[materialIndex] == 0f)
                         {
-                            mat.DisableKeyword("MTOON_OUTLINE_COLOR_FIXED");
+                            mat.EnableKeyword("MTOON_OUTLINE_COLOR_FIXED");
                             mat.DisableKeyword("MTOON_OUTLINE_COLOR_MIXED");
                         }
                         else if (_backUpOutlineColorMode[materialIndex].Equals(1f))
                         {
-                            mat.EnableKeyword("MTOON_OUTLINE_COLOR_FIXED");
-                            mat.DisableKeyword("MTOON_OUTLINE_COLOR_MIXED");
+                            mat.DisableKeyword("MTOON_OUTLINE_COLOR_FIXED");
+                            mat.EnableKeyword("MTOON_OUTLINE_COLOR_MIXED");
                         }
                         else
                         {

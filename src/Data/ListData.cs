@@ -33,6 +33,11 @@ namespace SELLEREN.VrmCC.Data
             CreateConnection();
         }
 
+        private void OnDestroy()
+        {
+            _connection?.Close();
+        }
+
         /// <summary>
         /// Drops and recreates the table, deleting every cached row.
         /// </summary>
@@ -166,6 +171,28 @@ namespace SELLEREN.VrmCC.Data
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Deletes every row stored with this file path.
+        /// </summary>
+        public void DeleteVrm(string path)
+        {
+            if (_connection == null)
+            {
+                Assert.IsTrue(false);
+                throw new Exception("Connection is null");
+            }
+
+            try
+            {
+                _connection.Table<DataModel.VrmItemData>().Delete(s => s.Path.Equals(path));
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e);
+                throw;
+            }
         }
 
         private void CreateConnection()

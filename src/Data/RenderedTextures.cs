@@ -64,7 +64,7 @@ namespace SELLEREN.VrmCC.Data
                 }
                 motion.Clear();
             }
-            _frameTextures.Clear();
+            _sortedTextures.Clear();
         }
 
         private void ClearFinalTextures()

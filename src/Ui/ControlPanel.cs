@@ -114,8 +114,7 @@ namespace SELLEREN.VrmCC.Ui
 #endregion
 
         /// <summary>
-        /// _enable is never assigned here, so this stays false; Enable(bool) only sets the widgets'
-        /// interactable flags.
+        /// The value last passed to Enable(bool).
         /// </summary>
         public bool enable
         {
@@ -308,6 +307,7 @@ namespace SELLEREN.VrmCC.Ui
 
         public void Enable(bool value)
         {
+            _enable = value;
             directionSelector.interactable = value;
             sideViewSelector.interactable = value;
             sliderJoy.interactable = value;

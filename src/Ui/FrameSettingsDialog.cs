@@ -56,8 +56,9 @@ namespace SELLEREN.VrmCC.Ui
         /// </summary>
         public void Show()
         {
-            // SetValueWithoutNotify does not fire the onValueChanged listener, so the field values
-            // are refreshed explicitly below.
+            // SetValueWithoutNotify does not fire the onValueChanged listener, so the selection and
+            // the field values are refreshed explicitly.
+            _selectedPreset = _currentSelectedPreset;
             presetSelector.SetValueWithoutNotify(_currentSelectedPreset);
             var preset = scene.DataManager().Preset(altName, _currentSelectedPreset);
             UpdatePresetValues(preset);

@@ -23,7 +23,10 @@ namespace SELLEREN.VrmCC.Ui
 					return;
 				}
 
-				_text.color = _defaultTextColor;
+				// The colour is reset, but its alpha still follows interactable.
+				var c = _defaultTextColor;
+				c.a = interactable ? Style.TextEnableAlpha : Style.TextDisableAlpha;
+				_text.color = c;
 
 				if (!string.IsNullOrEmpty(value))
 				{

@@ -108,7 +108,7 @@ namespace SELLEREN.VrmCC.Tests
         }
 
         [Fact]
-        public void Job06_Import_CopiesAVrmOnceAndLeavesTheUiUsableAfterACancelOrANonVrm()
+        public void Job06_Import_CopiesAVrmOnceReplacesOneOfTheSameNameAndLeavesTheUiUsableAfterACancelOrANonVrm()
         {
             using var app = new App();
             var source = VrmFiles.Make(Path.Combine(app.Data, "in", "hero.vrm"), "title", "Hero");
@@ -116,6 +116,7 @@ namespace SELLEREN.VrmCC.Tests
             File.Copy(source, copy);
             var junk = Path.Combine(app.Data, "in", "junk.vrm");
             File.WriteAllText(junk, "junk");
+            var plain = VrmFiles.WithoutVrm(Path.Combine(app.Data, "in", "plain.vrm"));
             app.Do("set tabUser on");
 
             app.Answer(source);
@@ -123,7 +124,7 @@ namespace SELLEREN.VrmCC.Tests
             Assert.True(File.Exists(app.UserVrm("hero.vrm")));
             Assert.Equal(new[] { VrmFiles.Md5(source) }, app.Listed);
 
-            foreach (var answer in new[] { copy, junk, "" })
+            foreach (var answer in new[] { copy, junk, plain, "" })
             {
                 app.Answer(answer);
                 app.Do("click importButton");
@@ -132,6 +133,10 @@ namespace SELLEREN.VrmCC.Tests
                 Assert.True(app.Enabled("tabBundled"));
             }
             Assert.Equal(new[] { "hero.vrm" }, Directory.GetFiles(Path.Combine(app.Data, "VRM")).Select(Path.GetFileName));
+
+            app.Answer(VrmFiles.Make(Path.Combine(app.Data, "other", "hero.vrm"), "title", "Other"));
+            app.Do("click importButton");
+            Assert.Equal(new[] { ("Other", VrmFiles.Md5(app.UserVrm("hero.vrm"))) }, app.Manager.SelectVrm(1).Select(r => (r.Title, r.Hash)));
             app.NoEngineErrors();
         }
 

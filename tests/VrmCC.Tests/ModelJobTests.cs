@@ -144,6 +144,9 @@ namespace SELLEREN.VrmCC.Tests
         {
             using var app = new App();
             app.ToModelScene();
+            app.Do("click settingsButton", "set walkFrameSettings/presetSelector 1", "click walkFrameSettings/cancelButton",
+                "click settingsButton", "click walkFrameSettings/okButton");
+            Assert.Equal(0, app.Manager.SelectedPreset("down"));     // reopened, the dialog shows and keeps the committed preset
             app.Do("click settingsButton", "set walkFrameSettings/presetSelector 1");
             Assert.Equal("144", app.Get<InputField>("walkFrameSettings/width/inputField").text);
             app.Do("click walkFrameSettings/okButton");

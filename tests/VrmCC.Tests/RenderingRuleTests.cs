@@ -88,9 +88,9 @@ namespace SELLEREN.VrmCC.Tests
         {
             // Pitched 10 degrees, the box is 1*cos10 + 0.2*sin10 high from the front, 1*cos10 + 0.6*sin10 from the side.
             Fit("down", 180, 1.5f, (C + 0.2f * S) / T, 0, 1);      // 1.02 * 1.5 > 0.6: the height decides
-            Fit("down", 180, 0.5f, 0.6f / T, 0, 1);                  // 1.02 * 0.5 < 0.6: the width decides
+            Fit("down", 180, 0.5f, 0.6f / 0.5f / T, 0, 1);           // 1.02 * 0.5 < 0.6: the width over the aspect decides
             Fit("up", 0, 1.5f, (C + 0.2f * S) / T, 0, -1);
-            Fit("left", 90, 0.1f, 0.2f / T, -1, 0);                  // the side views measure depth: 1.09 * 0.1 < 0.2
+            Fit("left", 90, 0.1f, 0.2f / 0.1f / T, -1, 0);           // the side views measure depth: 1.09 * 0.1 < 0.2
             Fit("right", 270, 1.5f, (C + 0.6f * S) / T, 1, 0);
             Fit("", 0, 1.5f, (C + 0.6f * S) / T, 1, 0);              // an unknown direction leaves the camera
         }

@@ -68,7 +68,13 @@ namespace SELLEREN.VrmCC.Tests
             using var app = new App();
             app.ToResultScene();
             var dir = Directory.CreateDirectory(Path.Combine(app.Data, "out")).FullName;
-            app.Do("set directory " + dir, "set baseName Hero", "set exportSideView off", "set exportFaceAndPicture off", "click exportButton");
+            app.Do("set directory " + dir, "set baseName Hero");
+            app.Press("exportButton");
+            Engine.Step();
+            app.Do("click renderingDialog/cancelButton");
+            Assert.Empty(Directory.GetFiles(dir));
+            Assert.True(app.Enabled("exportButton"));
+            app.Do("set exportSideView off", "set exportFaceAndPicture off", "click exportButton");
             Assert.Equal(ModelJobTests.SheetNames("Hero", 3, 3, 3, 3).Take(5).OrderBy(f => f), ModelJobTests.Written(dir));
             Assert.Equal((144, 48), App.PngSize(Path.Combine(dir, "Hero_walk_left_3.png")));
             Assert.Equal((144, 48), App.PngSize(Path.Combine(dir, "Hero_fielddamage_3.png")));
@@ -105,13 +111,24 @@ namespace SELLEREN.VrmCC.Tests
             app.Do("set FrameCheck11 off", "click MenuButton", "click MenuSave");
             Assert.Equal(0, (int)JObject.Parse(File.ReadAllText(file))["frameSettings"]["down"]["useIn"][10]);
 
+            app.Answer(Path.Combine(app.Data, "missing", "p.json"));
+            app.Do("click MenuButton", "click MenuSaveAs");
+            Assert.Equal("DIALOG_TITLE_FAILURE", app.DialogTitle);
+            app.Do("click Dialog/okButton");
+            Assert.Equal(file, m.ProjectPath);
+
             json["projectMeta"]["dataVersion"] = "0.9.0";
             var old = Path.Combine(app.Data, "old.json");
             File.WriteAllText(old, json.ToString());
-            app.Answer(old);
-            app.Do("click MenuButton", "click MenuOpen");
-            Assert.Equal("DIALOG_TITLE_FAILURE", app.DialogTitle);
-            app.Do("click Dialog/okButton");
+            var junk = Path.Combine(app.Data, "junk.json");
+            File.WriteAllText(junk, "{not json");
+            foreach (var bad in new[] { old, junk })
+            {
+                app.Answer(bad);
+                app.Do("click MenuButton", "click MenuOpen");
+                Assert.Equal("DIALOG_TITLE_FAILURE", app.DialogTitle);
+                app.Do("click Dialog/okButton");
+            }
             Assert.True(m.IsFrameInUse("down", 0) && !m.IsFrameInUse("down", 20));
 
             var copy = Path.Combine(app.Data, "copy.json");
@@ -175,6 +192,8 @@ namespace SELLEREN.VrmCC.Tests
             Assert.Equal(Application.companyName + "\nver " + Application.version, app.Text("aboutDialog/message"));
             app.Do("click aboutDialog/okButton");
             Assert.False(app.Shown("aboutDialog"));
+            app.Do("click InfoButton", "click InfoButton");
+            Assert.False(app.Shown("InfoAbout"));
         }
 
         [Fact]

@@ -27,6 +27,9 @@ namespace SELLEREN.VrmCC.Tests
             }
         });
 
+        // Copies the placeholder to path without its VRM extension: a GLB that is no VRM.
+        public static string WithoutVrm(string path) => Write(path, json => ((JObject)json["extensions"]).Remove("VRM"));
+
         private static string Write(string path, Action<JObject> edit)
         {
             var glb = File.ReadAllBytes(Placeholder);
