@@ -388,7 +388,7 @@ namespace SELLEREN.VrmCC
             // 空のファイルを指定した場合への対処としてとりあえずここにyield returnを置いておく
             yield return null;
 
-            // A failed write shows the failure dialog and leaves the project unsaved.
+            // A failed write shows the error dialog and leaves the project unsaved.
             try
             {
                 File.WriteAllText(path, json);
@@ -396,7 +396,7 @@ namespace SELLEREN.VrmCC
             catch (Exception e)
             {
                 Console.WriteLine(e);
-                ShowDialog("DIALOG_TITLE_FAILURE", "BLANK", () => { }, null, false);
+                ShowDialog("DIALOG_TITLE_ERROR", "BLANK");
                 AllInteractableEnable();
                 yield break;
             }

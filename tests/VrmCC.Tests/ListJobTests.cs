@@ -44,6 +44,7 @@ namespace SELLEREN.VrmCC.Tests
             {
                 VrmFiles.Make(Path.Combine(data, "VRM", "hero.vrm"), thumb.EncodeToPNG(), "title", "Hero");
                 File.WriteAllText(Path.Combine(data, "VRM", "broken.vrm"), "not a model");
+                VrmFiles.WithoutVrm(Path.Combine(data, "VRM", "plain.vrm"));
             });
             var bundled = app.Manager.SelectVrm(0).Single();
             Assert.Equal(("actor02", Actor, VrmFiles.Placeholder), (bundled.Title, bundled.Hash, bundled.Path));

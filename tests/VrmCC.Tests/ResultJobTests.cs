@@ -113,7 +113,7 @@ namespace SELLEREN.VrmCC.Tests
 
             app.Answer(Path.Combine(app.Data, "missing", "p.json"));
             app.Do("click MenuButton", "click MenuSaveAs");
-            Assert.Equal("DIALOG_TITLE_FAILURE", app.DialogTitle);
+            Assert.Equal("DIALOG_TITLE_ERROR", app.DialogTitle);
             app.Do("click Dialog/okButton");
             Assert.Equal(file, m.ProjectPath);
 
