@@ -32,7 +32,7 @@ namespace SELLEREN.VrmCC
 
 			listPanel.DataManager = dataManager;
 			listPanel.onTabChanged.AddListener(() => { _isListUpdated = false; });
-			listPanel.onReload.AddListener(RefleshDatabase);
+			listPanel.onReload.AddListener(RefreshDatabase);
 			listPanel.onSelect.AddListener(ModelSelected);
 			listPanel.onImport.AddListener(ImportVrm);
 		}
@@ -50,7 +50,7 @@ namespace SELLEREN.VrmCC
 			{
 				_isDatabaseValid = true;
 				if (!DatabaseValidation())
-					RefleshDatabase();
+					RefreshDatabase();
 			}
 
 			// Runs only after the database is ready and checked, and never while a load is
@@ -177,7 +177,7 @@ namespace SELLEREN.VrmCC
 	//*********************************************************
 	// ReloadFile
 	//*********************************************************
-		private void RefleshDatabase()
+		private void RefreshDatabase()
 		{
 			_isListUpdating = true;
 			_isListUpdated = false;
@@ -365,12 +365,12 @@ namespace SELLEREN.VrmCC
 				return;
 			}
 
-			var directryPath = Path.Combine(Application.persistentDataPath, "VRM");
-			if (!Directory.Exists(directryPath))
-				Directory.CreateDirectory(directryPath);
+			var directoryPath = Path.Combine(Application.persistentDataPath, "VRM");
+			if (!Directory.Exists(directoryPath))
+				Directory.CreateDirectory(directoryPath);
 
 			// {app id}/VRM/***.vrm
-			var destPath = Path.Combine(directryPath, Path.GetFileName(paths[0]));
+			var destPath = Path.Combine(directoryPath, Path.GetFileName(paths[0]));
 
 			StartCoroutine(AddVrmFile(paths[0], destPath, UpdateVrmItems));
 		}

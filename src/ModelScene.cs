@@ -63,7 +63,7 @@ namespace SELLEREN.VrmCC
             "escape", "win", "lose", "state", "sleep", "dead",
         };
 
-        private Dictionary<String, String> _sideViewRenderingMassages = new()
+        private Dictionary<String, String> _sideViewRenderingMessages = new()
         {
             {"wait", "MESSAGE_RENDERING_WAIT"},
             {"advance", "MESSAGE_RENDERING_ADVANCE"},
@@ -1161,7 +1161,7 @@ namespace SELLEREN.VrmCC
             // Sideview
             foreach (var motion in _sideViewMotionName)
             {
-                renderingDialog.LocalizedMessage.SetKey(_sideViewRenderingMassages[motion]);
+                renderingDialog.LocalizedMessage.SetKey(_sideViewRenderingMessages[motion]);
                 var motions = new[] { motion };
                 yield return StartCoroutine(vrmLoader.ResetAnimatorControllerRenderOnly(motions[0],
                     dataManager.StableTime(motions[0]), dataManager.SpringBone(motions[0])));

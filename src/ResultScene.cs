@@ -177,7 +177,7 @@ namespace SELLEREN.VrmCC
         /// <summary>
         /// サイドビューモーション描画中メッセージ割り当て表
         /// </summary>
-        private Dictionary<string, string> _sideViewRenderingMassages = new Dictionary<string, string>
+        private Dictionary<string, string> _sideViewRenderingMessages = new Dictionary<string, string>
         {
             {"wait", "MESSAGE_RENDERING_WAIT"},
             {"advance", "MESSAGE_RENDERING_ADVANCE"},
@@ -1094,7 +1094,7 @@ namespace SELLEREN.VrmCC
                 foreach (string motionName in _sideView)
                     if (!renderedTextures.IsRendered(motionName))
                     {
-                        renderingDialog.LocalizedMessage.SetKey(_sideViewRenderingMassages[motionName]);
+                        renderingDialog.LocalizedMessage.SetKey(_sideViewRenderingMessages[motionName]);
 
                         string[] motion = { motionName };
 

@@ -316,7 +316,7 @@ namespace SELLEREN.VrmCC
             );
         }
 
-        public void SavsAsProject()
+        public void SaveAsProject()
         {
             AllInteractableDisable();
 

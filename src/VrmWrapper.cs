@@ -170,16 +170,16 @@ namespace SELLEREN.VrmCC
                 Transform t = transforms[i];
                 if (t.GetComponent<VRMSpringBone>())
                 {
-                    var enviroinments = t.GetComponents<VRMSpringBone>();
-                    for (int j = 0; j < enviroinments.Length; j++)
+                    var springBones = t.GetComponents<VRMSpringBone>();
+                    for (int j = 0; j < springBones.Length; j++)
                     {
-                        var enviroinment = enviroinments[j];
-                        if (enviroinment.ColliderGroups != null)
+                        var springBone = springBones[j];
+                        if (springBone.ColliderGroups != null)
                         {
                             // Grows the array by one and puts the new group last, keeping existing
                             // groups and their order.
-                            Array.Resize(ref enviroinment.ColliderGroups, enviroinment.ColliderGroups.Length + 1);
-                            enviroinment.ColliderGroups[enviroinment.ColliderGroups.Length - 1] = colliderGroup;
+                            Array.Resize(ref springBone.ColliderGroups, springBone.ColliderGroups.Length + 1);
+                            springBone.ColliderGroups[springBone.ColliderGroups.Length - 1] = colliderGroup;
                         }
                     }
                 }

@@ -61,7 +61,7 @@ namespace SELLEREN.VrmCC.Ui
                     scene.SaveProject();
                     break;
                 case "MenuSaveAs":
-                    scene.SavsAsProject();
+                    scene.SaveAsProject();
                     break;
                 case "MenuExport":
                     scene.OnExport();
