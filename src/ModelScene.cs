@@ -785,8 +785,8 @@ namespace SELLEREN.VrmCC
         /// </summary>
         private void SyncPreviewCamera()
         {
-            var bodyCamera = vrmRenderer.RenderCamera(_currentMotion);
-            previewCameraController.SetPreviewCameraAngle(bodyCamera);
+            var renderCamera = vrmRenderer.RenderCamera(_currentMotion);
+            previewCameraController.SetPreviewCameraAngle(renderCamera);
         }
 
         private void RestoreCameraPositionAndAngle()

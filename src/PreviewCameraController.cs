@@ -86,27 +86,27 @@ public class PreviewCameraController : MonoBehaviour, ISelectHandler, IDeselectH
     {
         float w = Screen.width;
         float h = Screen.height;
-        var statusBarHeight = toolBar.GetComponent<RectTransform>().rect.height;
-        var topPaneHeight = tabBar.GetComponent<RectTransform>().rect.height;
+        var toolBarHeight = toolBar.GetComponent<RectTransform>().rect.height;
+        var tabBarHeight = tabBar.GetComponent<RectTransform>().rect.height;
         var timelineHeight = timeline.GetComponent<RectTransform>().rect.height;
-        var bottomPaneHeightP1 = navBar.GetComponent<RectTransform>().rect.height;
-        var bottomPaneHeightP2 = statusBar.GetComponent<RectTransform>().rect.height;
+        var navBarHeight = navBar.GetComponent<RectTransform>().rect.height;
+        var statusBarHeight = statusBar.GetComponent<RectTransform>().rect.height;
         // Modes 3 and 4 hide the timeline, so its height is left out of the bottom pane.
         if (_mode == 3 || _mode == 4)
         {
             timelineHeight = 0;
         }
 
-        var topPaneHeight2 = statusBarHeight + topPaneHeight;
-        var bottomPaneHeight2 = timelineHeight + bottomPaneHeightP1 + bottomPaneHeightP2;
+        var topPaneHeight = toolBarHeight + tabBarHeight;
+        var bottomPaneHeight = timelineHeight + navBarHeight + statusBarHeight;
 
         var x = 0f;
-        var y = bottomPaneHeight2 / h;
+        var y = bottomPaneHeight / h;
         // Works out to 0.5, so the preview always takes the left half of the screen.
         var rw = w / 2f / w;
         // Example: with h = 1000, 100 px above and 200 px below, the viewport is 0.7 of the
         // height, starting at y = 0.2.
-        var rh = (h - topPaneHeight2 - bottomPaneHeight2) / h;
+        var rh = (h - topPaneHeight - bottomPaneHeight) / h;
         previewCamera.rect = new Rect(x, y, rw, rh);
         var previewCameraSize = new Vector2(rw * w, rh * h);
         GetComponent<RectTransform>().sizeDelta = previewCameraSize;
@@ -200,9 +200,9 @@ public class PreviewCameraController : MonoBehaviour, ISelectHandler, IDeselectH
         // Adding 360 before the modulo keeps yaw non-negative when the parent's yaw is larger.
         yaw = (yaw - parent.rotation.eulerAngles.y + 360) % 360;
         var q = Quaternion.Euler(pitch, yaw, 0);
-        var r1 = q * new Vector3(-shiftX, -shiftY, -distance);
-        r1.y += parent.position.y;
-        return (r1, q);
+        var position = q * new Vector3(-shiftX, -shiftY, -distance);
+        position.y += parent.position.y;
+        return (position, q);
     }
 
     /// <summary>

@@ -1146,20 +1146,20 @@ namespace SELLEREN.VrmCC
             // A trailing backslash is trimmed so the folder dialog gets a plain directory path as
             // its start folder.
             string basePath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\');
-            string[] exportFile = StandaloneFileBrowser.OpenFolderPanel("", basePath, false);
+            string[] paths = StandaloneFileBrowser.OpenFolderPanel("", basePath, false);
 
             // An empty array or empty path means the folder dialog was cancelled; the previous
             // directory stays.
-            if (exportFile.Length < 1)
+            if (paths.Length < 1)
             {
                 return;
             }
 
-            if (string.IsNullOrEmpty(exportFile[0]))
+            if (string.IsNullOrEmpty(paths[0]))
             {
                 return;
             }
-            directory.text = exportFile[0];
+            directory.text = paths[0];
         }
 
         /// <summary>
@@ -1215,46 +1215,46 @@ namespace SELLEREN.VrmCC
                 exportList.Add(Animations.Picture);
             }
 
-            foreach(string k in exportList)
+            foreach(string motion in exportList)
             {
-                if (!renderedTextures.IsRendered(k))
-                    throw new Exception("Not yet rendered: " + k);
+                if (!renderedTextures.IsRendered(motion))
+                    throw new Exception("Not yet rendered: " + motion);
 
-                string speciesName = "";
+                string prefix = "";
                 // The frame count is written into each file name, e.g. base "hero", Down with 4
                 // frames gives "hero_walk_<Down key>_4.png".
-                string numFramesInUse = dataManager.NumFrameInUse(k).ToString();
+                string numFramesInUse = dataManager.NumFrameInUse(motion).ToString();
                 string fileExt = "png";
-                switch (k)
+                switch (motion)
                 {
                     case Animations.Down:
                     case Animations.Up:
                     case Animations.Left:
                     case Animations.Right:
-                        speciesName = baseNameText + "_walk_" + k + "_" + numFramesInUse;
+                        prefix = baseNameText + "_walk_" + motion + "_" + numFramesInUse;
                         break;
                     case Animations.FieldDamage:
-                        speciesName = baseNameText + "_fielddamage_" + numFramesInUse;
+                        prefix = baseNameText + "_fielddamage_" + numFramesInUse;
                         break;
                     // These motions are saved under file-name words that differ from their
                     // animation keys, matching the rendering message names.
                     case Animations.Avoid:
-                        speciesName = baseNameText + "_evade_" + numFramesInUse;
+                        prefix = baseNameText + "_evade_" + numFramesInUse;
                         break;
                     case Animations.Trust:
-                        speciesName = baseNameText + "_thrust_" + numFramesInUse;
+                        prefix = baseNameText + "_thrust_" + numFramesInUse;
                         break;
                     case Animations.Lose:
-                        speciesName = baseNameText + "_near_fallen_" + numFramesInUse;
+                        prefix = baseNameText + "_near_fallen_" + numFramesInUse;
                         break;
                     case Animations.Dead:
-                        speciesName = baseNameText + "_fallen_" + numFramesInUse;
+                        prefix = baseNameText + "_fallen_" + numFramesInUse;
                         break;
                     case Animations.State:
-                        speciesName = baseNameText + "_status_ailment_" + numFramesInUse;
+                        prefix = baseNameText + "_status_ailment_" + numFramesInUse;
                         break;
                     case Animations.Defence:
-                        speciesName = baseNameText + "_defend_" + numFramesInUse;
+                        prefix = baseNameText + "_defend_" + numFramesInUse;
                         break;
                     case Animations.Sleep:
                     case Animations.Advance:
@@ -1268,15 +1268,15 @@ namespace SELLEREN.VrmCC
                     case Animations.Item:
                     case Animations.Escape:
                     case Animations.Win:
-                        speciesName = baseNameText + "_" + k + "_" + numFramesInUse;
+                        prefix = baseNameText + "_" + motion + "_" + numFramesInUse;
                         break;
                     case Animations.Face:
                         // Face and bust files put their prefix before the base name and carry no
                         // frame count.
-                        speciesName = "charaface_" + baseNameText;
+                        prefix = "charaface_" + baseNameText;
                         break;
                     case Animations.Picture:
-                        speciesName = "charaupperbody" + baseNameText;
+                        prefix = "charaupperbody" + baseNameText;
                         break;
 
                     // Any motion not listed above throws, so a new export motion also needs a case
@@ -1284,14 +1284,14 @@ namespace SELLEREN.VrmCC
                     default:
                         throw new Exception();
                 }
-                string fileName = speciesName + "." + fileExt;
+                string fileName = prefix + "." + fileExt;
                 string path = Path.Combine(dir, fileName);
 
                 // A failed write shows an error dialog and logs the path, but the loop goes on to
                 // the remaining files.
                 try
                 {
-                    File.WriteAllBytes(path, renderedTextures.FinalTexture(k).EncodeToPNG());
+                    File.WriteAllBytes(path, renderedTextures.FinalTexture(motion).EncodeToPNG());
                 }
                 catch (Exception e)
                 {

@@ -89,9 +89,9 @@ namespace SELLEREN.VrmCC
             // The DataManager is searched among the root objects of ManagerScene. The last match
             // wins, and dataManager stays null if none is found.
             Scene managerScene = SceneManager.GetSceneByName("ManagerScene");
-            foreach (var component in managerScene.GetRootGameObjects())
+            foreach (var rootObject in managerScene.GetRootGameObjects())
             {
-                var manager = component.GetComponent<DataManager>();
+                var manager = rootObject.GetComponent<DataManager>();
                 if (manager != null) dataManager = manager;
             }
 

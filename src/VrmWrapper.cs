@@ -106,15 +106,15 @@ namespace SELLEREN.VrmCC
             // Assumes the instance root carries an Animator; a model without one throws on the
             // next line.
             _animator = _instance.gameObject.GetComponent<Animator>();
-            var runtimeAnimatorController = new AnimatorOverrideController(controller);
-            _animator.runtimeAnimatorController = runtimeAnimatorController;
+            var overrideController = new AnimatorOverrideController(controller);
+            _animator.runtimeAnimatorController = overrideController;
 
             // Reads the current overrides and applies them back unchanged, so every slot starts on
             // its base clip.
-            var anims = new List<KeyValuePair<AnimationClip, AnimationClip>>(runtimeAnimatorController.overridesCount);
-            runtimeAnimatorController.GetOverrides(anims);
+            var anims = new List<KeyValuePair<AnimationClip, AnimationClip>>(overrideController.overridesCount);
+            overrideController.GetOverrides(anims);
 
-            runtimeAnimatorController.ApplyOverrides(anims);
+            overrideController.ApplyOverrides(anims);
 
             _backUpOutlineWidthMode = new List<float>();
             _backUpOutlineColorMode = new List<float>();

@@ -201,10 +201,10 @@ namespace SELLEREN.VrmCC.Data
             var preset   = SelectedPreset(motion);
             var useIn    = Settings[motion].useIn;
             var numFrame = Settings[motion].useIn.Length;
-            var numType  = Settings[motion].preset[preset].frame.useDefault.Length;
-            if (numFrame != numType)
+            var numDefault = Settings[motion].preset[preset].frame.useDefault.Length;
+            if (numFrame != numDefault)
             {
-                throw new Exception($"Frame settings {motion} error: Frame data: {numFrame} Setting data: {numType}");
+                throw new Exception($"Frame settings {motion} error: Frame data: {numFrame} Setting data: {numDefault}");
             }
 
             for (var i = 0; i < numFrame; i++)
@@ -265,14 +265,14 @@ namespace SELLEREN.VrmCC.Data
                 throw new Exception("Range Error.");
             }
 
-            var now = 0;
+            var numInUse = 0;
             for (var i = 0; i < index + 1; i++)
             {
-                now += Settings[motion].useIn[i];
+                numInUse += Settings[motion].useIn[i];
             }
 
-            Assert.IsTrue(now - 1 >= 0);
-            return now - 1;
+            Assert.IsTrue(numInUse - 1 >= 0);
+            return numInUse - 1;
         }
 
         /// <summary>
@@ -374,13 +374,13 @@ namespace SELLEREN.VrmCC.Data
                 throw new Exception("Motion does not exist: " + motion);
             }
             
-            var now = 0;
+            var numInUse = 0;
             foreach (var value in Settings[motion].useIn)
             {
-                now += value;
+                numInUse += value;
             }
 
-            return now;
+            return numInUse;
         }
 
         /// <summary>
@@ -492,8 +492,8 @@ namespace SELLEREN.VrmCC.Data
         {
             if (_undoData.Count > _undoIndex + 1)
             {
-                var num = _undoData.Count - _undoIndex - 1;
-                for (var i = 0; i < num; i++)
+                var remove = _undoData.Count - _undoIndex - 1;
+                for (var i = 0; i < remove; i++)
                 {
                     _undoData.RemoveAt(_undoData.Count - 1);
                 }

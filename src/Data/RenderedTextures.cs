@@ -41,28 +41,28 @@ namespace SELLEREN.VrmCC.Data
 
         private void ClearFrameTextures()
         {
-            var motions = _frameTextures.Values;
-            foreach (var motion in motions)
+            var textureLists = _frameTextures.Values;
+            foreach (var textures in textureLists)
             {
-                foreach (var tex in motion)
+                foreach (var tex in textures)
                 {
                     Destroy(tex);
                 }
-                motion.Clear();
+                textures.Clear();
             }
             _frameTextures.Clear();
         }
 
         private void ClearSortedTextures()
         {
-            var motions = _sortedTextures.Values;
-            foreach (var motion in motions)
+            var textureLists = _sortedTextures.Values;
+            foreach (var textures in textureLists)
             {
-                foreach (var tex in motion)
+                foreach (var tex in textures)
                 {
                     Destroy(tex);
                 }
-                motion.Clear();
+                textures.Clear();
             }
             _sortedTextures.Clear();
         }
@@ -186,9 +186,9 @@ namespace SELLEREN.VrmCC.Data
                 _finalTextures.Remove(motion);
             }
 
-            int num = _sortedTextures[motion].Count;
-            _finalTextures.Add(motion, new Texture2D(width * num, height, TextureFormat.RGBA32, false));
-            for(int index = 0; index < num; index++)
+            int numFrame = _sortedTextures[motion].Count;
+            _finalTextures.Add(motion, new Texture2D(width * numFrame, height, TextureFormat.RGBA32, false));
+            for(int index = 0; index < numFrame; index++)
             {
                 _finalTextures[motion].SetPixels32(width * index, 0, width, height, _sortedTextures[motion][index].GetPixels32());
             }

@@ -29,9 +29,9 @@ namespace SELLEREN.VrmCC.Data
 
         public void ResetWaitSettings()
         {
-            foreach (var motion in WorkspaceSettings.Types) 
+            foreach (var workspace in WorkspaceSettings.Types) 
             {
-                _waitSettings[motion] = true;
+                _waitSettings[workspace] = true;
             }
         }
 

@@ -13,9 +13,9 @@ namespace SELLEREN.VrmCC.Data
         private void Awake()
         {
             _outlineSettings = new Dictionary<string, OutlineSetting>(WorkspaceSettings.NumSettings);
-            foreach (var motion in WorkspaceSettings.Types) 
+            foreach (var workspace in WorkspaceSettings.Types) 
             {
-                _outlineSettings[motion] = new OutlineSetting();
+                _outlineSettings[workspace] = new OutlineSetting();
             }
             // The defaults are outline off with width 0.5. Reset changes the existing objects in
             // place, so callers holding them see the change.
