@@ -39,7 +39,7 @@ namespace SELLEREN.VrmCC.Data
     {
         public string productName    = Application.productName;
         public string productVersion = Application.version;
-        public string dataVersion    = "1.0.0";
+        public string dataVersion    = DataManager.DataVersion;
     }
 
     [Serializable]
