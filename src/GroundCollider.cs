@@ -22,7 +22,7 @@ namespace SELLEREN.VrmCC
                 collider.Colliders[i].Offset.x = i%10* 0.2f - 1f;
                 // Row is i / 10 rounded down: for example, i = 13 gives z = 1 * 0.2 - 1 = -0.8.
                 // With 100 colliders this spans -1 to 0.8 on both axes.
-                collider.Colliders[i].Offset.z = (float)(Math.Floor((float)(i / 10f))* 0.2f) - 1f;
+                collider.Colliders[i].Offset.z = (float)(Math.Floor(i / 10f)* 0.2f) - 1f;
             }
         }
     }

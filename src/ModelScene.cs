@@ -334,9 +334,9 @@ namespace SELLEREN.VrmCC
                 RestoreFrameStatus();
             });
 
-            walkFrameSettings.onAccepted.AddListener((PresetChanged));
-            damageFrameSettings.onAccepted.AddListener((PresetChanged));
-            sideViewFrameSettings.onAccepted.AddListener((PresetChanged));
+            walkFrameSettings.onAccepted.AddListener(PresetChanged);
+            damageFrameSettings.onAccepted.AddListener(PresetChanged);
+            sideViewFrameSettings.onAccepted.AddListener(PresetChanged);
 
             shutterButton.onClick.AddListener(() =>
             {
@@ -1163,8 +1163,8 @@ namespace SELLEREN.VrmCC
             {
                 renderingDialog.LocalizedMessage.SetKey(_sideViewRenderingMessages[motion]);
                 var motions = new[] { motion };
-                yield return StartCoroutine(vrmLoader.ResetAnimatorControllerRenderOnly(motions[0],
-                    dataManager.StableTime(motions[0]), dataManager.SpringBone(motions[0])));
+                yield return StartCoroutine(vrmLoader.ResetAnimatorControllerRenderOnly(motion,
+                    dataManager.StableTime(motion), dataManager.SpringBone(motion)));
                 yield return StartCoroutine(vrmRenderer.RenderingToTextures(motions));
                 if (_exportCanceling)
                 {

@@ -149,9 +149,8 @@ public class PreviewCameraController : MonoBehaviour, ISelectHandler, IDeselectH
         var att = previewCamera.GetComponent<RokuroCamera>().Attitude();
         // Preview distance times 0.75 gives render distance; SetPreviewCameraAngle divides by the
         // same ratio, so the two calls round-trip.
-        var (position, rotation) = AttitudeToTransform(att.pitch, att.yaw, att.shiftX, att.shiftY,
+        return AttitudeToTransform(att.pitch, att.yaw, att.shiftX, att.shiftY,
             att.distance * FinderSizeRatio);
-        return (position, rotation);
     }
 
     public void SetPreviewCameraAngle(Camera renderCamera)
@@ -172,11 +171,10 @@ public class PreviewCameraController : MonoBehaviour, ISelectHandler, IDeselectH
     private (float pitch, float yaw, float shiftX, float shiftY, float distance) TransformToAttitude(
         Transform cameraTransform)
     {
-        var c = cameraTransform.transform;
-        var position = c.position;
-        var rotation = c.rotation;
+        var position = cameraTransform.position;
+        var rotation = cameraTransform.rotation;
         var euler = rotation.eulerAngles;
-        var parent = previewCamera.transform.parent.transform;
+        var parent = previewCamera.transform.parent;
 
         // Euler x comes back as 0 to 360; angles above 90 are mapped to negative pitch, so 350
         // becomes -10.
@@ -196,7 +194,7 @@ public class PreviewCameraController : MonoBehaviour, ISelectHandler, IDeselectH
     private (Vector3 position, Quaternion rotation) AttitudeToTransform(float pitch, float yaw, float shiftX,
         float shiftY, float distance)
     {
-        var parent = previewCamera.transform.parent.transform;
+        var parent = previewCamera.transform.parent;
         // Adding 360 before the modulo keeps yaw non-negative when the parent's yaw is larger.
         yaw = (yaw - parent.rotation.eulerAngles.y + 360) % 360;
         var q = Quaternion.Euler(pitch, yaw, 0);

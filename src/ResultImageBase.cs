@@ -11,7 +11,7 @@ namespace SELLEREN.VrmCC
         void Start()
         {
             // The other methods rely on this, so they need Start to have run first.
-            _image = this.GetComponent<Image>();
+            _image = GetComponent<Image>();
         }
 
         public void Visible()

@@ -857,16 +857,16 @@ namespace SELLEREN.VrmCC
             string[] walkMotions = {Animations.Down, Animations.Up, Animations.Left, Animations.Right};
             // The animator is reset once with the Down motion's settings; the four directions are
             // then rendered in a row without resetting.
-            yield return (StartCoroutine(vrmLoader.ResetAnimatorControllerRenderOnly(
+            yield return StartCoroutine(vrmLoader.ResetAnimatorControllerRenderOnly(
                 walkMotions[0],
                 dataManager.StableTime(walkMotions[0]),
-                dataManager.SpringBone(walkMotions[0]))));
+                dataManager.SpringBone(walkMotions[0])));
             
             // 方向 x フレーム数分繰り返し処理
             foreach (var walkMotion in walkMotions)
             {
                 string[] motion = { walkMotion };
-                yield return (StartCoroutine(vrmRenderer.RenderingToTextures(motion)));
+                yield return StartCoroutine(vrmRenderer.RenderingToTextures(motion));
             }
 
             complete();
@@ -1005,7 +1005,7 @@ namespace SELLEREN.VrmCC
             EventSystem.current.SetSelectedGameObject(null);
             // A save dialog supplies folder and base name, replacing the directory and base name
             // fields for this export.
-            string destFile = SFB.StandaloneFileBrowser.SaveFilePanel(
+            string destFile = StandaloneFileBrowser.SaveFilePanel(
                     "",
                     Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
                     "NewActor",
@@ -1100,9 +1100,9 @@ namespace SELLEREN.VrmCC
 
                         // アニメーション再生前の準備
                         yield return StartCoroutine(vrmLoader.ResetAnimatorController(
-                            motion[0],
-                            dataManager.StableTime(motion[0]),
-                            dataManager.SpringBone(motion[0])));
+                            motionName,
+                            dataManager.StableTime(motionName),
+                            dataManager.SpringBone(motionName)));
 
                         // アニメーション再生とプレビュー描画
                         yield return StartCoroutine(vrmRenderer.RenderingToTextures(motion));

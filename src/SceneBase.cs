@@ -382,7 +382,7 @@ namespace SELLEREN.VrmCC
         {
             // The settings are serialized before the frame yield, so the file holds the state at
             // the moment of the call.
-            ProjectSettings settings = this.dataManager.MakeProjectSettings();
+            ProjectSettings settings = dataManager.MakeProjectSettings();
             var json = JsonUtility.ToJson(settings, false);
 
             // 空のファイルを指定した場合への対処としてとりあえずここにyield returnを置いておく

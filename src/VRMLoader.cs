@@ -80,7 +80,7 @@ namespace SELLEREN.VrmCC
                     // Passing false selects the built-in pipeline generators rather than URP. The
                     // instance replaces no model, so it is destroyed again.
                     var gltfInstance = await GltfUtility.LoadAsync(
-                        item.Path, VRMLoader.GetIAwaitCaller(true), VRMLoader.GetGltfMaterialGenerator(false));
+                        item.Path, GetIAwaitCaller(true), GetGltfMaterialGenerator(false));
                     Destroy(gltfInstance.gameObject);
                     break;
                 }
@@ -88,7 +88,7 @@ namespace SELLEREN.VrmCC
                 case ".vrm":
                 {
                     var instance = await VrmUtility.LoadAsync(
-                        item.Path, VRMLoader.GetIAwaitCaller(true), vrm => VRMLoader.GetVrmMaterialGenerator(false, vrm));
+                        item.Path, GetIAwaitCaller(true), vrm => GetVrmMaterialGenerator(false, vrm));
 
                     SetModel(instance);
                     break;

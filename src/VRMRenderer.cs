@@ -216,10 +216,8 @@ namespace SELLEREN.VrmCC
             // Left and right cameras are the front camera position rotated 90 degrees either way
             // around the vertical axis through the world origin, so they keep the same distance
             // and height.
-            var p = Quaternion.AngleAxis(-90, Vector3.up) * position;
-            leftCamera.transform.position = p;
-            p = Quaternion.AngleAxis(90, Vector3.up) * position;
-            rightCamera.transform.position = p;
+            leftCamera.transform.position = Quaternion.AngleAxis(-90, Vector3.up) * position;
+            rightCamera.transform.position = Quaternion.AngleAxis(90, Vector3.up) * position;
 
             fieldDamageCamera.transform.position = position;
 
@@ -282,15 +280,14 @@ namespace SELLEREN.VrmCC
             // 60 once done.
             Application.targetFrameRate = 240;
 
-            // Count and i always hold the same value here.
-            for (int count = 0, i = 0; i < numFrame; count++, i++)
+            for (int i = 0; i < numFrame; i++)
             {
                 var time = i * 0.0333f;
                 vrmLoader.RenderModel.Animator.PlayInFixedTime(vrmLoader.RenderModel.Animator.GetCurrentAnimatorStateInfo(0).shortNameHash, 0, time);
 
                 yield return null;
 
-                timeline.RenderToTexture2D(count, _renderCameras[motion], settings.size.width, settings.size.height);
+                timeline.RenderToTexture2D(i, _renderCameras[motion], settings.size.width, settings.size.height);
             }
 
             Application.targetFrameRate = 60;

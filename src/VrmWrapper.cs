@@ -137,7 +137,7 @@ namespace SELLEREN.VrmCC
         public VrmWrapper Clone(RuntimeAnimatorController animatorController)
         {
             return new VrmWrapper(
-                (GameObject.Instantiate(_instance.Root) as GameObject).GetComponent<RuntimeGltfInstance>(),
+                GameObject.Instantiate(_instance.Root).GetComponent<RuntimeGltfInstance>(),
                 _lookAtTarget, GameObject.Instantiate(animatorController)
             );
         }

@@ -13,9 +13,7 @@ namespace SELLEREN.VrmCC.Ui
         /// second line, the version.
         /// </summary>
         void Start(){
-            string p = Application.productName;
-            p += " (Bundle)";
-            title.text = p;
+            title.text = Application.productName + " (Bundle)";
             message.text = Application.companyName + "\nver " + Application.version;
         }
 

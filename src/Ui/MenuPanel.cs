@@ -16,8 +16,7 @@ namespace SELLEREN.VrmCC.Ui
 
             // Items are matched by GameObject name, so a renamed item gets no state here and no
             // action when clicked.
-            var itemName = item.name;
-            switch (itemName)
+            switch (item.name)
             {
                 case "MenuOpen":
                     item.Interactable = true;
@@ -42,7 +41,7 @@ namespace SELLEREN.VrmCC.Ui
                     item.Interactable = scene.SceneName == "ModelScene" && scene.DataManager().CanUndo();
                     break;
                 case "MenuRedo":
-                    item.Interactable = item.Interactable = scene.SceneName == "ModelScene" && scene.DataManager().CanRedo();
+                    item.Interactable = scene.SceneName == "ModelScene" && scene.DataManager().CanRedo();
                     break;
                 case "MenuQuit":
                     item.Interactable = true;
