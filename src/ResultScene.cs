@@ -608,8 +608,7 @@ namespace SELLEREN.VrmCC
                 case (int)WorkspaceSettings.Type.Walk:
                     int bit = 0;
                     // Bit layout: Up=1, Down=2, Left=4, Right=8, so bit ranges 0..15 and indexes
-                    // _directionByKey directly; e.g. Up+Left = 5 maps to Down(0)? no, to 2 (Left)
-                    // per the table.
+                    // _directionByKey directly; e.g. Up+Left = 5 maps to 1 (Up) per the table.
                     bit |= Input.GetKey(KeyCode.UpArrow) ? 0b0001 : 0x00;
                     bit |= Input.GetKey(KeyCode.DownArrow) ? 0b0010 : 0x00;
                     bit |= Input.GetKey(KeyCode.LeftArrow) ? 0b0100 : 0x00;
